@@ -1,0 +1,7 @@
+namespace Sollavo.ServerHost.Client.RestoreFromFiles
+{
+    public interface IDatabaseRestoreService
+    {
+        void StartRestore();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sollavo.ServerHost.Client.UI
+{
+    public enum RestoreProgressEventType
+    {
+        None,
+        Started,
+        Completed,
+        Aborted,
+        Failed,
+    }
+}

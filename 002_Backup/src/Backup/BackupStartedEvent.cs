@@ -1,0 +1,6 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Sollavo.StorageServices.Backup
+{
+    public class BackupStartedEvent : CompositePresentationEvent<BackupEventArgs>{ }
+}

@@ -1,0 +1,22 @@
+using Sollavo.Core.Configuration.ValueResolvers;
+using Sollavo.Core.Configuration.ValueResolvers.Expandable;
+
+namespace Sollavo.StorageServices.Network
+{
+    /// <summary>
+    /// Allows for checking if the Backup Path
+    /// contains variables that require resolving and an additional resolve method.
+    /// </summary>
+    public interface INetworkPathResolver
+    {
+        /// <summary>
+        ///   Checks for any strings that may need resolving.
+        /// </summary>
+        bool RequiresResolving(string path);
+
+        /// <summary>
+        /// Returns the path resolved.
+        /// </summary>
+        string Resolve(string path);
+    }
+}

@@ -1,0 +1,3 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Sollavo.StorageServices.Backup { public class RestoreCompletedEvent : CompositePresentationEvent<BackupEventArgs> { } }

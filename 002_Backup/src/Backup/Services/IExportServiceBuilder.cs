@@ -1,0 +1,7 @@
+namespace Sollavo.StorageServices.Export
+{
+    public interface IExportServiceBuilder
+    {
+        void Build(string configuration);
+    }
+}

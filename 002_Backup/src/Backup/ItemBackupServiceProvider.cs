@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core.Storage;
 using Sollavo.Core.Values;
 using Sollavo.Runtime.Backup;

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core;
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Values;

@@ -2,7 +2,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core;
 using Sollavo.Core.Identity;
 using Sollavo.Core.Storage;

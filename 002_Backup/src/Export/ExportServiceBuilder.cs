@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Storage.Zip;
 using Sollavo.Runtime.Backup;

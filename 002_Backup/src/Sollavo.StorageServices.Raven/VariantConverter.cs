@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using Raven.Imports.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Sollavo.Core.Values;
 
 namespace Sollavo.StorageServices.Raven

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Raven.Imports.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Sollavo.Core;
 using Sollavo.Core.Data.Accessor;
 using Sollavo.Core.Diagnostics;

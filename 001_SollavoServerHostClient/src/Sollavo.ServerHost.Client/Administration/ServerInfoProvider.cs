@@ -9,7 +9,7 @@ using System.Reactive;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 
-using Raven.Imports.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Sollavo.ServerHost.Client.Administration
 {

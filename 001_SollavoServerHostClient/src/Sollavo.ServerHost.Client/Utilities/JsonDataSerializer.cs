@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Raven.Imports.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Sollavo.Core.Data.Accessor;
 
 namespace Sollavo.ServerHost.Client

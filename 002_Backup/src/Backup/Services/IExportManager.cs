@@ -6,7 +6,7 @@ using System.IO;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Storage;

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Sollavo.Core.Document;
 using Sollavo.SecurityManager.Interfaces;
 

@@ -27,7 +27,7 @@ namespace Sollavo.StorageServices.Document
 		{
 			if (!this._isInitialized)
 			{
-				var preferences = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<PreferenceRepository>();
+				var preferences = CommonServiceLocator.ServiceLocator.Current.GetInstance<PreferenceRepository>();
 				this.IsNetworked = preferences.Metadata[new MetadataKey { Name = "NetworkMode" }].AsBool;
 
 				var values = preferences.Metadata[new MetadataKey { Name = "NetworkPathStorage" }].AsValueList.ToList();

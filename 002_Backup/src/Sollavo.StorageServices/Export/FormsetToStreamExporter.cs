@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core;
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Storage.Zip;

@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using Gibraltar.Agent;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core;
 using Sollavo.Core.IO;
 using Sollavo.Core.Metadata;

@@ -1,5 +1,5 @@
-using Raven.Imports.Newtonsoft.Json;
-using Raven.Imports.Newtonsoft.Json.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System;
 using Sollavo.Core.Metadata;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Raven.Imports.Newtonsoft.Json;
+using Newtonsoft.Json;
 using Sollavo.Core;
 using Sollavo.Core.Metadata;
 using Sollavo.Core.Storage;

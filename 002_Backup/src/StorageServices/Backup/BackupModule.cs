@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Gibraltar.Agent;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 using Sollavo.Core.Data;
 using Sollavo.Core.Document;
 using Sollavo.Core.Metadata;

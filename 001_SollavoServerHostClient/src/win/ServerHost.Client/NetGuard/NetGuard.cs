@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Net;
 
 namespace Sollavo.ServerHost.Client

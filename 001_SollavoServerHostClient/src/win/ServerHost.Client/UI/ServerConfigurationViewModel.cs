@@ -6,7 +6,7 @@ using Sollavo.Core.Data.Accessor;
 using Sollavo.Core.Model;
 using System.Net;
 using System.Net.Sockets;
-using Raven.Imports.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Sollavo.Max.Shell;
 using Sollavo.UI.Wpf;
 using Raven.Abstractions.Util;

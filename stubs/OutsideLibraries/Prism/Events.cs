@@ -1,0 +1,116 @@
+// Stand-in for Prism 4's Microsoft.Practices.Prism.Events (not served here): the event aggregator and its
+// CompositePresentationEvent<TPayload>. Subscribers run synchronously on the publishing thread.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.Practices.Prism.Events
+{
+    public interface IEventAggregator
+    {
+        TEvent GetEvent<TEvent>() where TEvent : EventBase, new();
+    }
+
+    public class EventAggregator : IEventAggregator
+    {
+        readonly Dictionary<Type, EventBase> _events = new Dictionary<Type, EventBase>();
+
+        public TEvent GetEvent<TEvent>() where TEvent : EventBase, new()
+        {
+            lock (_events)
+            {
+                EventBase existing;
+                if (!_events.TryGetValue(typeof(TEvent), out existing))
+                {
+                    existing = new TEvent();
+                    _events.Add(typeof(TEvent), existing);
+                }
+
+                return (TEvent)existing;
+            }
+        }
+    }
+
+    public abstract class EventBase
+    {
+    }
+
+    public class SubscriptionToken
+    {
+    }
+
+    public class CompositePresentationEvent<TPayload> : EventBase
+    {
+        readonly List<Subscription> _subscriptions = new List<Subscription>();
+
+        public SubscriptionToken Subscribe(Action<TPayload> action)
+        {
+            return Subscribe(action, false);
+        }
+
+        // Without keepSubscriberReferenceAlive the subscriber is held weakly: once collected, it is dropped.
+        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
+        {
+            var subscription = new Subscription
+            {
+                Token = new SubscriptionToken(),
+                Action = keepSubscriberReferenceAlive ? action : null,
+                Target = keepSubscriberReferenceAlive || action.Target == null ? null : new WeakReference(action.Target),
+                Method = action.Method
+            };
+            lock (_subscriptions)
+            {
+                _subscriptions.Add(subscription);
+            }
+
+            return subscription.Token;
+        }
+
+        public void Unsubscribe(SubscriptionToken token)
+        {
+            lock (_subscriptions)
+            {
+                _subscriptions.RemoveAll(s => s.Token == token);
+            }
+        }
+
+        public void Publish(TPayload payload)
+        {
+            List<Action<TPayload>> actions;
+            lock (_subscriptions)
+            {
+                _subscriptions.RemoveAll(s => s.Target != null && !s.Target.IsAlive);
+                actions = _subscriptions.Select(s => s.GetAction()).Where(a => a != null).ToList();
+            }
+
+            foreach (var action in actions)
+            {
+                action(payload);
+            }
+        }
+
+        class Subscription
+        {
+            public SubscriptionToken Token;
+            public Action<TPayload> Action;
+            public WeakReference Target;
+            public System.Reflection.MethodInfo Method;
+
+            public Action<TPayload> GetAction()
+            {
+                if (Action != null)
+                {
+                    return Action;
+                }
+
+                var target = Target == null ? null : Target.Target;
+                if (Target != null && target == null)
+                {
+                    return null;
+                }
+
+                return (Action<TPayload>)Delegate.CreateDelegate(typeof(Action<TPayload>), target, Method);
+            }
+        }
+    }
+}

@@ -45,9 +45,9 @@ namespace Sollavo.StorageServices.Export
             if (exportService == null) { return; }
             Reset();
             int count = ids != null ? ids.Count() : 0;
-            ReportProgress<ExportStartedEvent, FormsetId>(progress, "Formsets", count);
+            ReportProgress<ExportStartedEvent, FormsetId>(progress, "Aggregate", count);
             Process(exportService, cancellationToken, progress, ids);
-            ReportProgress<ExportCompletedEvent, FormsetId>(progress, "Formsets", 0);
+            ReportProgress<ExportCompletedEvent, FormsetId>(progress, "Aggregate", 0);
         }
 
         protected virtual void Process<TId, TDescriptor>(IExportService<TId, TDescriptor> service, CancellationToken cancellationToken, System.IProgress<ExportEventArgs> progress = null, System.Collections.Generic.IEnumerable<TId> optionalIds = null)
@@ -65,14 +65,14 @@ namespace Sollavo.StorageServices.Export
                 ReportProgress<ExportCompletedEvent, TId>(progress, typeName, 0);
                 return;
             }
-            var handler = GetHandler(progress, typeName, total);
+            var handler = GetHandler<TId>(progress, typeName, total);
             Subscribe(service, cancellationToken, handler);
             try
             {
                 ReportProgress<ExportStartedEvent, TId>(progress, typeName, total);
                 Publish(ids, true);
                 service.Export(ids);
-                ReportProgress<ExportCompletedEvent, TId>(progress, typeName, 0);
+                ReportProgress<ExportCompletedEvent, TId>(progress, typeName, total);
             }
             finally
             {

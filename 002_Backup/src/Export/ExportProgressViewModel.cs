@@ -89,7 +89,7 @@ namespace Sollavo.StorageServices.Export
                     default:
                         var resultSection = new SectionProgress("ExportResult")
                                           {
-                                              UpToDateDescription = _exportedCount + " of " + eventArgs.Count + " returns  exported to " + eventArgs.ExportLocation,
+                                              UpToDateDescription = _exportedCount + " of " + eventArgs.Count + " returns  exported to " + eventArgs.Location,
                                               Status = OperationStatus.Succeed
                                           };
                         Sections.Add(resultSection);

@@ -32,6 +32,7 @@ namespace Sollavo.StorageServices.Export
         [Export(typeof(Func<IExportService<FormsetId, IFormsetDescriptor>>))]
         public IExportService<FormsetId, IFormsetDescriptor> GetExportService()
         {
+            Build(_preferences.GetExportLocation());
             return ExportService;
         }
 

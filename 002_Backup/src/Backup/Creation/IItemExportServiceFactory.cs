@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Sollavo.Core.Configuration;
-using Sollavo.Core.Extensions;
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Storage;
 using Sollavo.Core.Values;
-using Sollavo.Core.Values.Serialization;
 using Sollavo.Runtime.Structure.Forms.Client;
 using Sollavo.Runtime.Structure.Forms.Common;
-using Sollavo.StorageServices.Configuration;
 using IExportService = Sollavo.StorageServices.Export.IExportService<Sollavo.Runtime.Structure.Forms.Client.FormsetId, Sollavo.Runtime.Structure.Forms.Common.IFormsetDescriptor>;
 using IItemExportService = Sollavo.StorageServices.Export.IExportService<Sollavo.Core.Values.Variant, Sollavo.Core.Storage.IStoredItemDescriptor>;
 

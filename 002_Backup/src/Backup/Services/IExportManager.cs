@@ -10,7 +10,6 @@ using CommonServiceLocator;
 
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Storage;
-using Sollavo.Core.Usage;
 using Sollavo.Core.Values;
 using Sollavo.Runtime.Backup;
 using Sollavo.Runtime.Structure.Forms.Client;

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using Sollavo.Core;
 using Sollavo.Core.ComponentModel;
 using Sollavo.Core.Identity;
-using Sollavo.Core.Usage;
 using Sollavo.Core.Values;
 using Sollavo.Runtime.Backup;
 

@@ -8,7 +8,7 @@ namespace Sollavo.StorageServices.Export
     public static class ExportServiceQueries
     {
         public static IEnumerable<IExportService<TId, TDescriptor>> QueryInclusive<TId, TDescriptor>(
-            IEnumerable<Func<IExportService<TId, TDescriptor>>> serviceFunctions, IList<string> includedServices)
+            this IEnumerable<Func<IExportService<TId, TDescriptor>>> serviceFunctions, IList<string> includedServices)
             where TId : IComparable<TId>, IEquatable<TId>
             where TDescriptor : IDescriptor<TId>
         {

@@ -9,14 +9,10 @@ using Sollavo.Core.Storage.Zip;
 using Sollavo.Runtime.Backup;
 using Sollavo.Runtime.Backup.Forms.StoredFormset.Storage;
 using Sollavo.Runtime.Export;
-using Sollavo.Runtime.Repository;
 using Sollavo.Runtime.Structure.Forms.Client;
 using Sollavo.Runtime.Structure.Forms.Common;
 using Sollavo.Runtime.Structure.Forms.Data;
 using Sollavo.Runtime.Structure.Forms.StoredFormset;
-using Sollavo.Runtime.Structure.Forms.StoredFormset.Repository;
-using Sollavo.Runtime.Structure.Forms.StoredFormset.Search.Filters;
-using Sollavo.Runtime.Structure.Forms.StoredFormset.Search.Oracle;
 using Sollavo.Runtime.Structure.Forms.StoredFormset.Storage;
 
 

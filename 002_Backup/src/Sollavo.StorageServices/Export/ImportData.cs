@@ -35,7 +35,7 @@ namespace Sollavo.StorageServices.Export
 
             switch (eventArgs.Action)
             {
-                case ExportAction.Full:
+                case Runtime.Backup.ServiceAction.Full:
                     Status = ImportIssue.Overwrite;
                     return;
 

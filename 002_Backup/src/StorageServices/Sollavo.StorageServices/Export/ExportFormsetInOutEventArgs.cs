@@ -1,12 +1,9 @@
 using System;
 using Sollavo.Core;
 using Sollavo.Core.Metadata;
-using Sollavo.Core.Notifications;
 using Sollavo.Runtime.Backup;
 using Sollavo.Runtime.Backup.Forms.StoredFormset.Storage;
-using Sollavo.Runtime.Backup.Services;
 using Sollavo.Runtime.Backup.Structure;
-using Sollavo.Runtime.Diagnostics;
 using Sollavo.Runtime.Structure.Forms.Client;
 using Sollavo.Runtime.Structure.Forms.Data;
 using System.Reactive.Disposables;

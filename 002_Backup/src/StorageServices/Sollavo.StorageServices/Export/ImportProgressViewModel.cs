@@ -59,8 +59,8 @@ namespace Sollavo.StorageServices.Export
                         {
                             _currentActionHasErrors = false;
 
-                            Sections.First(a => a.Name == Constants.Aggregate).FailureDescription = "An error occured while trying to import one or more files. Please correct \r\n the files and try importing again.";
-                            Sections.First(a => a.Name == Constants.Aggregate).Name = Constants.ImportFormsets;
+                            _returnsSection.FailureDescription = "An error occured while trying to import one or more files. Please correct \r\n the files and try importing again.";
+                            _returnsSection.Name = Constants.ImportFormsets;
                             OnPropertyChanged("InProgressTitle");
                             OnPropertyChanged("CompletedTitle");
                             OnPropertyChanged("InProgressHeader");

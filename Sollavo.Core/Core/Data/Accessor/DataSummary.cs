@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Data.Accessor
+{
+    public class DataSummary
+    {
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sollavo.Core.Data.Accessor
+{
+    public interface IDataAccessorWithSerializers : IDataAccessor
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sollavo.Core.Data.Accessor
+{
+    public interface IDataSerializerMetadata
+    {
+        Type TargetType { get; }
+    }
+}

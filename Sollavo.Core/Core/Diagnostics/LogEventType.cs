@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Diagnostics
+{
+    public enum LogEventType
+    {
+        Critical
+    }
+}

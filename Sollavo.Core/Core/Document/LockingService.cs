@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Document
+{
+    public static class LockingService
+    {
+        public static ILockingService Current { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sollavo.Core
+{
+    public interface IIdentifiable<T>
+    {
+        T Id { get; }
+    }
+}

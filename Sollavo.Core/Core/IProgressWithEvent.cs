@@ -1,0 +1,9 @@
+using System;
+
+namespace Sollavo.Core
+{
+    public interface IProgressWithEvent<T> : IProgress<T>
+    {
+        event EventHandler<EventArgs<T>> ProgressChanged;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Model
+{
+    public class CancelEventArgs<T> : System.ComponentModel.CancelEventArgs
+    {
+        public T Item { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sollavo.Core.Security
+{
+    public interface ICipherLayerProvider
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sollavo.UI.Wpf.UI
+{
+    public interface IProgressViewModel<T>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sollavo.UI.Wpf.UI
+{
+    public enum SollavoDialogIcons
+    {
+        Information,
+        Exclamation,
+        Warning
+    }
+}

@@ -1,0 +1,8 @@
+using Sollavo.Core.Model;
+
+namespace Sollavo.UI.Wpf.UI
+{
+    public class StandardDialogViewModel : ViewModelBase
+    {
+    }
+}

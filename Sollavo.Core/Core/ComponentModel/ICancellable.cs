@@ -1,0 +1,7 @@
+namespace Sollavo.Core.ComponentModel
+{
+    public interface ICancellable
+    {
+        bool Cancel { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sollavo.Core.Document
+{
+    public enum DocumentType
+    {
+        Exclusive,
+        Persistent
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sollavo.Core.Document
+{
+    public interface IHeartbeatService
+    {
+        void Run();
+
+        void Shutdown();
+    }
+}

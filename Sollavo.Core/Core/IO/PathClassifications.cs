@@ -1,0 +1,7 @@
+namespace Sollavo.Core.IO
+{
+    public enum PathClassifications
+    {
+        Environment
+    }
+}

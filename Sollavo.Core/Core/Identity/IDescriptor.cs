@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Identity
+{
+    public interface IDescriptor<TId>
+    {
+        TId Id { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Sollavo.Core.Metadata
+{
+    public class DynamicMetadata : DictionaryMetadata
+    {
+    }
+}

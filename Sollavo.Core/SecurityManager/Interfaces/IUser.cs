@@ -1,0 +1,7 @@
+namespace Sollavo.SecurityManager.Interfaces
+{
+    public interface IUser
+    {
+        string UserName { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sollavo.Core.Storage
+{
+    public interface IOperation<T>
+    {
+        T Execute(T input);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Sollavo.Runtime.Backup.Forms.StoredFormset.Storage
+{
+    public enum FormsetInOutType
+    {
+        Export,
+        Description
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sollavo.Runtime.Backup.Structure
+{
+    public class ProcessedResult
+    {
+        public enum FamilyResults
+        {
+            ProcessedInvalid
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sollavo.Runtime.Structure.Forms.StoredFormset
+{
+    public interface IStoredFormsetRepository
+    {
+        IStoredFormsetCollection StoredFormsets { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sollavo.Taxes.Structure.Forms.Returns
+{
+    public class ReturnName
+    {
+        public string Name { get; set; }
+    }
+}

@@ -266,7 +266,7 @@ namespace Sollavo.ServerHost.Client.Data {
 				() => {
 					try {
 						using ( var wc = new WebClient() ) {
-							wc.UploadStringAsync( new Uri( address ), "DELETE", "" );
+							wc.UploadString( new Uri( address ), "DELETE", "" );
 						}
 					} catch ( WebException ex ) {
 						var newEx = TranslateException(ex);

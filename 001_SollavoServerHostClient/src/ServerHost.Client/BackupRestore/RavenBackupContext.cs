@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Raven.Abstractions.Data;
 using Raven.Client;
 using Raven.Client.Document;
-using Raven.Client.Document.Async;
-using Raven.Client.Extensions;
 using Sollavo.Core.Diagnostics;
 using Sollavo.Core.Security;
 namespace Sollavo.ServerHost.Client.BackupRestore

@@ -86,7 +86,7 @@ namespace Sollavo.ServerHost.Client.Administration
                 startingSoon = SpinWait.SpinUntil(() =>
                 {
                     servers.Refresh().Wait();
-                    return !servers.AllReady;
+                    return servers.AllReady;
                 }, 2000);
             }
 

@@ -107,7 +107,7 @@ namespace Sollavo.ServerHost.Client.RestoreFromFiles
                         }
                     }
 
-                    progress.Report(new RestoreProgressEventArgs(cancellationToken.IsCancellationRequested ? RestoreProgressEventType.Canceled : RestoreProgressEventType.Completed));
+                    progress.Report(new RestoreProgressEventArgs(cancellationToken.IsCancellationRequested ? RestoreProgressEventType.Aborted : RestoreProgressEventType.Completed));
                 }
                 catch (Exception ex)
                 {

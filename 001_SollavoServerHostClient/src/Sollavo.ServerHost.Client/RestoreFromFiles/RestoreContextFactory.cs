@@ -9,11 +9,11 @@ namespace Sollavo.ServerHost.Client.RestoreFromFiles
     internal class RestoreContextFactory : IRestoreContextFactory
     {
         private readonly IDataAccessor _dataAccessor;
-        private readonly Raven.Client.IDocumentStore _database;
+        private readonly global::Raven.Client.IDocumentStore _database;
         private readonly IProgressWithEvent<RestoreProgressEventArgs> _progress;
         private readonly CancellationToken _cancellationToken;
 
-        public RestoreContextFactory(IDataAccessor dataAccessor, Raven.Client.IDocumentStore database, IProgressWithEvent<RestoreProgressEventArgs> progress, CancellationToken cancellationToken)
+        public RestoreContextFactory(IDataAccessor dataAccessor, global::Raven.Client.IDocumentStore database, IProgressWithEvent<RestoreProgressEventArgs> progress, CancellationToken cancellationToken)
         {
             _dataAccessor = dataAccessor;
             _database = database;

@@ -45,7 +45,7 @@ namespace Sollavo.ServerHost.Client.UI
             {
                 if (!InputTitle.IsNullOrEmpty())
                 {
-                    return Visibility.Hidden;
+                    return Visibility.Visible;
                 }
                 return Visibility.Collapsed;
             }

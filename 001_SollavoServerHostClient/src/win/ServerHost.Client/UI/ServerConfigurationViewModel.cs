@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Sollavo.Max.Shell;
 using Sollavo.UI.Wpf;
-using Raven.Abstractions.Util;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Subjects;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Sollavo.Core.Document
 {
@@ -8,11 +9,21 @@ namespace Sollavo.Core.Document
 
         bool AcquirePersistentLock(string id, string reason);
 
+        IEnumerable<Lock> GetLocks(IEnumerable<string> ids);
+
+        IDictionary<string, Lock> GetAllLocks();
+
+        Lock GetLockInfo(string id);
+
         void ReleaseLock(string id);
 
         void ReleaseLockDirect(string id);
 
         void CleanupLocks();
+
+        bool IsUserOnline(string userName, out Lock currentLockObj);
+
+        IHeartbeatService Heartbeat { get; }
 
         IObservable<string> LockCreated { get; }
 

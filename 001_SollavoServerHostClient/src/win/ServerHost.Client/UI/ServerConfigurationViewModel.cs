@@ -7,8 +7,6 @@ using Sollavo.Core.Model;
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
-using Sollavo.Max.Shell;
-using Sollavo.UI.Wpf;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Subjects;

@@ -14,7 +14,7 @@ namespace Sollavo.StorageServices.Backup
         public static bool? GetCompletionStatus(this RestoreManifest manifest)
         {
             if (manifest.Status == RestoreStatus.Completed) return true;
-            if (manifest.Status == RestoreStatus.PartiallyRestored || manifest.Status == RestoreStatus.Cancelled) return false;
+            if (manifest.Status == RestoreStatus.Conficted || manifest.Status == RestoreStatus.Cancelled) return false;
             return null;
         }
     }

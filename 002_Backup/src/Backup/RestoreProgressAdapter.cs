@@ -31,7 +31,7 @@ namespace Sollavo.StorageServices.Backup
                     return Status.Failed;
                 case RestoreStatus.Completed:
                     return Status.Completed;
-                case RestoreStatus.PartiallyRestored:
+                case RestoreStatus.Conficted:
                     return Status.Failed;
                 case RestoreStatus.Cancelled:
                     return Status.Cancelled;

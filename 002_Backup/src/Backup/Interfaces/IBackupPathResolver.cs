@@ -1,5 +1,3 @@
-using Sollavo.Core.Configuration.ValueResolvers;
-using Sollavo.Core.Configuration.ValueResolvers.Expandable;
 using Sollavo.Core.Values;
 using Sollavo.ServerHost.Client.Configuration;
 

@@ -1,5 +1,3 @@
-using Sollavo.Core.Configuration.ValueResolvers;
-using Sollavo.Core.Configuration.ValueResolvers.Expandable;
 
 namespace Sollavo.StorageServices.Network
 {

@@ -1,7 +1,6 @@
 using Sollavo.Core;
 using Sollavo.Core.Diagnostics;
 using Sollavo.Core.Storage;
-using Sollavo.Core.Utilities;
 using Sollavo.Core.Values;
 
 namespace Sollavo.StorageServices.Backup.ViewModels

@@ -8,6 +8,7 @@ using Raven.Client;
 using Sollavo.Core.Document;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Sollavo.ServerHost.Client;
 

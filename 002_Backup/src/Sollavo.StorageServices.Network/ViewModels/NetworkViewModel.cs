@@ -11,7 +11,6 @@ using Sollavo.Core.Preferences;
 using Sollavo.UI.Wpf.UI;
 using System.Windows.Forms;
 using System.Windows;
-using Sollavo.Core.Utility;
 
 namespace Sollavo.StorageServices.Network.ViewModels
 {

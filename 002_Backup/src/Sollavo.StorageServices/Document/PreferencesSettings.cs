@@ -49,7 +49,7 @@ namespace Sollavo.StorageServices.Document
 			get
 			{
 				var networkMode = ClientNetworkConfiguration.NetworkMode;
-				return (networkMode.HasValue && (networkMode.Value != NetworkStatus.Off));
+				return (networkMode.HasValue && (networkMode.Value != NetworkStatus.Standalone));
 			}
 
 			set

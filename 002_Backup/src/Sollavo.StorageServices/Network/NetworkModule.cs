@@ -38,7 +38,7 @@ namespace Sollavo.StorageServices.Network
                     });
 
                 _preferences.MetadataChanged.Where(e => e.Key == NetworkPreferences.NetworkPathStorage)
-                    .Select(e => e.Value.Value.AsString).Subscribe(varList =>
+                    .Select(e => e.Value.Value.AsValueList.Select(v => v.AsString)).Subscribe(varList =>
                     {
                         string str = "Network Mode path changed to: {0}".FormatWith(varList.FirstOrDefault());
                         Log.Information(LogWriteMode.Queued, "Information Messages", "Network", str);

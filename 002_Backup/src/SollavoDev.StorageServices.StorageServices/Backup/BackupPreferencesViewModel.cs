@@ -4,13 +4,11 @@ using System.Linq;
 using System.Windows;
 using Microsoft.Practices.Prism.Commands;
 using Sollavo.Core;
-using Sollavo.Core.Configuration;
 using Sollavo.Core.Diagnostics;
 using Sollavo.Core.Model;
 using Sollavo.Core.Preferences;
 using Sollavo.Core.Values;
 using Sollavo.ServerHost.Client.Configuration;
-using Sollavo.UI;
 
 namespace Sollavo.StorageServices.Backup.UI
 {

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sollavo.Core
+{
+    public interface IAwareDisposable : IDisposable
+    {
+        bool IsDisposed { get; }
+    }
+}

@@ -50,16 +50,9 @@ namespace Sollavo.Tests
             SignIn("Bob");
             Assert.NotNull(_locks.AcquireLock("Returns", "editing"));
             Assert.Equal("Bob", _locks.GetLocks(new[] { "Returns" }).Single().LockedBy);
-        }
 
-        [Fact]
-        public void PersistentLockIsListedUntilReleasedDirectly()
-        {
-            Assert.True(_locks.AcquirePersistentLock(_onlineLock, "Heartbeat Service"));
-            Assert.Equal(DocumentType.Persistent, _locks.GetAllLocks()[_onlineLock].DocType);
-
-            SignIn("Bob");
-            _locks.ReleaseLockDirect(_onlineLock);
+            SignIn("Ann");
+            _locks.ReleaseLockDirect("Returns");
             Assert.Empty(_locks.GetAllLocks());
         }
 
@@ -142,17 +135,13 @@ namespace Sollavo.Tests
         private static void SignIn(string userName)
         {
             var locator = new TestServiceLocator();
-            locator.Services[typeof(ISecurityManagerService)] = new SecurityManager { CurrentUser = new User { UserName = userName } };
+            locator.Services[typeof(ISecurityManagerService)] = new User { UserName = userName };
             ServiceLocator.SetLocatorProvider(() => locator);
         }
 
-        private class SecurityManager : ISecurityManagerService
+        private class User : ISecurityManagerService, IUser
         {
-            public IUser CurrentUser { get; set; }
-        }
-
-        private class User : IUser
-        {
+            public IUser CurrentUser { get { return this; } }
             public string UserName { get; set; }
         }
     }

@@ -18,6 +18,7 @@ using Xunit;
 
 namespace Sollavo.Tests
 {
+    [Collection(ProcessWideServices.Name)]
     public class DatabaseRestoreTests
     {
         public class Item

@@ -5,10 +5,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web;
 using Newtonsoft.Json;
 using Sollavo.ServerHost.Client.Administration;
 
@@ -169,10 +169,9 @@ namespace ServerHostStandIn
 
                         break;
                     case "config":
-                        var values = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(ReadAll(context.Request.InputStream)));
-                        foreach (string key in values)
+                        foreach (var pair in Encoding.UTF8.GetString(ReadAll(context.Request.InputStream)).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=')))
                         {
-                            server.Info[key] = values[key];
+                            server.Info[WebUtility.UrlDecode(pair[0])] = WebUtility.UrlDecode(pair[1]);
                         }
 
                         break;

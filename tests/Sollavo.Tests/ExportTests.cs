@@ -216,7 +216,8 @@ namespace Sollavo.Tests
             return container.GetExportedValue<IExportManager>();
         }
 
-        // As the shell's catalog over the assembly, less the types that need WPF, which does not load under Mono.
+        // As the shell's catalog over the assembly, less the types that need WPF, which does not load under Mono
+        // (a dialog loads, but its fields of WPF types do not).
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
         {
             try
@@ -225,7 +226,20 @@ namespace Sollavo.Tests
             }
             catch (ReflectionTypeLoadException e)
             {
-                return e.Types.Where(t => t != null);
+                return e.Types.Where(t => t != null && MembersLoad(t));
+            }
+        }
+
+        private static bool MembersLoad(Type type)
+        {
+            try
+            {
+                type.GetMembers(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+                return true;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
             }
         }
 

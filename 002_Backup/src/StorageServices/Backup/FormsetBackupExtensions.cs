@@ -11,8 +11,8 @@ namespace Sollavo.StorageServices.Backup
 {
 	public static class FormsetBackupExtensions
 	{
-		// A return is locked under its guid while it is open.
-		public static IEnumerable<BackupFormsetItemViewModel> GetStaleFormsets(this IDatabase database, TimeSpan staleAfter)
+		// Every return with its last completed backup; a return is locked under its guid while it is open.
+		public static IList<BackupFormsetItemViewModel> GetFormsets(this IDatabase database, Func<IEnumerable<string>, IEnumerable<Lock>> getLocks)
 		{
 			using (var session = database.OpenSession())
 			{
@@ -23,7 +23,7 @@ namespace Sollavo.StorageServices.Backup
 					.GroupBy(b => b.id, b => b.SubmittedTimestamp)
 					.ToDictionary(g => g.Key, g => g.Max());
 				var formsets = session.Query<FormsetDescriptor>().ToList();
-				var locks = session.Load<Lock>(formsets.Select(f => "Locks/" + f.Id.Substring("FormsetDescriptors/".Length)));
+				var locks = getLocks(formsets.Select(f => f.Id.Substring("FormsetDescriptors/".Length))).ToList();
 				var userKey = DocumentStorage.UserKey;
 
 				return formsets
@@ -33,9 +33,22 @@ namespace Sollavo.StorageServices.Backup
 						lastBackups.TryGetValue(f.Id, out backedUp);
 						return new BackupFormsetItemViewModel(f.Id, f.Name, f.SavedLast, backedUp, locks[i], userKey);
 					})
-					.Where(f => f.BackupSavedLast == null || f.SavedLast - f.BackupSavedLast > staleAfter)
 					.ToList();
 			}
+		}
+
+		public static IEnumerable<BackupFormsetItemViewModel> GetStaleFormsets(this IDatabase database, TimeSpan staleAfter)
+		{
+			return database
+				.GetFormsets(guids =>
+				{
+					using (var session = database.OpenSession())
+					{
+						return session.Load<Lock>(guids.Select(guid => "Locks/" + guid));
+					}
+				})
+				.Where(f => f.BackupSavedLast == null || f.SavedLast - f.BackupSavedLast > staleAfter)
+				.ToList();
 		}
 	}
 }

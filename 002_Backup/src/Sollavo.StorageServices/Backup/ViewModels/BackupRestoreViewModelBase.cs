@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Microsoft.Practices.Prism.Commands;
 using Sollavo.UI.Wpf.UI;
 
 namespace Sollavo.StorageServices.Backup.ViewModels
@@ -9,7 +10,35 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 		private int _filteredCount;
 		private new int _pageSize;
 		private int _page;
+		private string _searchText;
 		protected abstract void RefreshItems();
+
+		protected BackupRestoreViewModelBase()
+		{
+			PreviousPageCommand = new DelegateCommand<object>(_ => Page--);
+			NextPageCommand = new DelegateCommand<object>(_ => Page++);
+		}
+
+		public DelegateCommand<object> PreviousPageCommand { get; private set; }
+
+		public DelegateCommand<object> NextPageCommand { get; private set; }
+
+		public string SearchText
+		{
+			get { return _searchText; }
+			set
+			{
+				_searchText = value;
+				OnPropertyChanged("SearchText");
+				GotoFirstPage();
+			}
+		}
+
+		// whether a name is shown under the search text
+		protected bool Matches(string name)
+		{
+			return string.IsNullOrEmpty(_searchText) || name.IndexOf(_searchText, StringComparison.OrdinalIgnoreCase) >= 0;
+		}
 
 		public int FilteredCount
 		{

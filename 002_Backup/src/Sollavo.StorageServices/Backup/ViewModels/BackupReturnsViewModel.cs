@@ -38,7 +38,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 		private readonly Subject<BackupProgressViewModel> _requestProgressDialog = new Subject<BackupProgressViewModel>();
 		private readonly Subject<BackupPathValidationResult> _validationResult = new Subject<BackupPathValidationResult>();
 		private IList<Selectable<BackupFormsetItemViewModel>> _items;
-		private string _searchText;
 		private bool _allSelected;
 
 		public BackupReturnsViewModel(IUnityContainer container, PreferenceRepository preferences, IDatabase database, IDocumentStore documentStore, IBackupService backupService)
@@ -54,8 +53,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 
 			BackupCommand = new DelegateCommand<object>(async _ => await Backup());
 			ChooseFolderCommand = new DelegateCommand<object>(_ => ChooseFolder());
-			PreviousPageCommand = new DelegateCommand<object>(_ => Page--);
-			NextPageCommand = new DelegateCommand<object>(_ => Page++);
 			PageSize = GetPageSize(preferences, BackupPreferences.BackupPageSize);
 		}
 
@@ -73,10 +70,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 
 		public DelegateCommand<object> ChooseFolderCommand { get; private set; }
 
-		public DelegateCommand<object> PreviousPageCommand { get; private set; }
-
-		public DelegateCommand<object> NextPageCommand { get; private set; }
-
 		// the folder the backups are copied to; null while the server keeps them
 		public string BackupPath { get; private set; }
 
@@ -87,17 +80,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			{
 				_items = value;
 				OnPropertyChanged("Items");
-			}
-		}
-
-		public string SearchText
-		{
-			get { return _searchText; }
-			set
-			{
-				_searchText = value;
-				OnPropertyChanged("SearchText");
-				GotoFirstPage();
 			}
 		}
 
@@ -115,7 +97,7 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 
 		private IEnumerable<Selectable<BackupFormsetItemViewModel>> Filtered
 		{
-			get { return _returns.Where(r => Matches(r.Item.Name, _searchText)); }
+			get { return _returns.Where(r => Matches(r.Item.Name)); }
 		}
 
 		protected override void RefreshItems()
@@ -171,11 +153,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			}
 
 			_validationResult.OnNext(result);
-		}
-
-		internal static bool Matches(string name, string searchText)
-		{
-			return string.IsNullOrEmpty(searchText) || name.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 
 		internal static int GetPageSize(PreferenceRepository preferences, MetadataKey key)

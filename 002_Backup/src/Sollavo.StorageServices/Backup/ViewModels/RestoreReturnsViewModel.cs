@@ -31,7 +31,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 		private IBackupContext _context;
 		private IList<Selectable<BackupManifest>> _backups;
 		private IList<Selectable<BackupManifest>> _items;
-		private string _searchText;
 		private bool _allSelected;
 
 		public RestoreReturnsViewModel(IUnityContainer container, PreferenceRepository preferences, IDatabase database, IDocumentStore documentStore, IBackupService backupService)
@@ -45,8 +44,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			RestoreCommand = new DelegateCommand<object>(async _ => await Restore());
 			RestoreAllCommand = new DelegateCommand<object>(async _ => await RestoreAll());
 			ChooseFolderCommand = new DelegateCommand<object>(_ => ChooseFolder());
-			PreviousPageCommand = new DelegateCommand<object>(_ => Page--);
-			NextPageCommand = new DelegateCommand<object>(_ => Page++);
 			PageSize = BackupReturnsViewModel.GetPageSize(preferences, BackupPreferences.RestorePageSize);
 		}
 
@@ -73,10 +70,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 
 		public DelegateCommand<object> ChooseFolderCommand { get; private set; }
 
-		public DelegateCommand<object> PreviousPageCommand { get; private set; }
-
-		public DelegateCommand<object> NextPageCommand { get; private set; }
-
 		// the folder the backups are read from; null while they are read from the server
 		public string BackupPath { get; private set; }
 
@@ -87,17 +80,6 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			{
 				_items = value;
 				OnPropertyChanged("Items");
-			}
-		}
-
-		public string SearchText
-		{
-			get { return _searchText; }
-			set
-			{
-				_searchText = value;
-				OnPropertyChanged("SearchText");
-				GotoFirstPage();
 			}
 		}
 
@@ -114,7 +96,7 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 
 		private IEnumerable<Selectable<BackupManifest>> Filtered
 		{
-			get { return _backups.Where(b => BackupReturnsViewModel.Matches(b.Item.Description, _searchText)); }
+			get { return _backups.Where(b => Matches(b.Item.Description)); }
 		}
 
 		protected override void RefreshItems()

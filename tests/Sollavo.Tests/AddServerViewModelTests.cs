@@ -5,9 +5,9 @@ namespace Sollavo.Tests
 {
     public class AddServerViewModelTests
     {
-        static string AddServer(HostedServer server)
+        static string AddServer(HostedServer server, string path = @"\\127.0.0.1")
         {
-            var viewModel = new AddServerViewModel("http://{0}:" + server.Port + "/admin/endpoints") { SelectedPath = @"\\127.0.0.1" };
+            var viewModel = new AddServerViewModel("http://{0}:" + server.Port + "/admin/endpoints") { SelectedPath = path };
             var raised = "none";
             viewModel.HandleServerConnection += (sender, args) => raised = "connection";
             viewModel.HandleServerFailure += (sender, args) => raised = "failure";
@@ -30,6 +30,7 @@ namespace Sollavo.Tests
             using (var server = new HostedServer(false))
             {
                 Assert.Equal("failure", AddServer(server));
+                Assert.Equal("failure", AddServer(server, null));
             }
         }
     }

@@ -115,6 +115,24 @@ namespace Sollavo.Tests
             }
         }
 
+        [Fact]
+        public void HeartbeatReleasesThePreviousUsersOnlineLockAfterAUserSwitch()
+        {
+            var heartbeat = new HeartbeatService();
+            LockingService.Current = _locks;
+            heartbeat.Run();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => _locks.GetLockInfo(_onlineLock) != null, 5000));
+                SignIn("Bob");
+                Assert.True(SpinWait.SpinUntil(() => _locks.GetLockInfo(_onlineLock) == null, 5000));
+            }
+            finally
+            {
+                heartbeat.Shutdown();
+            }
+        }
+
         private static Lock OnlineLock(string user, string machine, int minutesAgo)
         {
             return new Lock("onlinelock." + user + "." + machine, user, machine, DocumentType.Persistent, "ATX", "Heartbeat Service") { LockAcquiredDate = DateTime.UtcNow.AddMinutes(-minutesAgo) };

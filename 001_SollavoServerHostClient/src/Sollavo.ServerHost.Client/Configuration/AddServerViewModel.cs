@@ -38,7 +38,7 @@ namespace Sollavo.ServerHost.Client.Configuration
 
         private void AddServer(object obj)
         {
-            var servers = new ServerInfoProvider(_endpointsUriFormat.FormatWith(SelectedPath.TrimStart('\\')));
+            var servers = new ServerInfoProvider(_endpointsUriFormat.FormatWith((SelectedPath ?? "").TrimStart('\\')));
             try
             {
                 servers.Refresh().Wait();

@@ -52,7 +52,7 @@ namespace Sollavo.StorageServices.Document
 
 			if (_previousLockId != null && !_previousLockId.Equals(lockId, StringComparison.OrdinalIgnoreCase))
 			{
-				Try(() => locking.ReleaseLock(_previousLockId), "Unable to ReleaseLock '{0}'", _previousLockId);
+				Try(() => locking.ReleaseLockDirect(_previousLockId), "Unable to ReleaseLock '{0}'", _previousLockId);
 			}
 
 			Try(() => locking.AcquirePersistentLock(lockId, "Heartbeat Service"), "Unable to AcquirePersistentLock '{0}'", lockId);

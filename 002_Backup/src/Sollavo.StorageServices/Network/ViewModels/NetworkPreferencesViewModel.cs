@@ -65,7 +65,8 @@ namespace Sollavo.StorageServices.Network.ViewModels
         string _selectedPath;
         public string SelectedPath { get { return _selectedPath; } set { _selectedPath = value; OnPropertyChanged("SelectedPath"); Handler(this, null); } }
 
-        public ObservableCollection<string> NetworkPathHistory { get; set; }
+        ObservableCollection<string> _networkPathHistory;
+        public ObservableCollection<string> NetworkPathHistory { get { return _networkPathHistory; } set { _networkPathHistory = value; OnPropertyChanged("NetworkPathHistory"); } }
 
         protected void Handler(object sender, NotifyCollectionChangedEventArgs e)
         {

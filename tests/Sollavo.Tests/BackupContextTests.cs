@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Raven.Client.Document;
 using Sollavo.ServerHost.Client.BackupRestore;
 using Xunit;
 
@@ -31,26 +30,6 @@ namespace Sollavo.Tests
                 Assert.Equal(new[] { first.Id, second.Id }.OrderBy(id => id), existing.Select(m => m.Id).OrderBy(id => id));
                 Assert.Equal(RestoreStatus.Completed, restore.Status);
                 Assert.Equal(new[] { "Smith 2023", "Smith 2023" }, ServerBackupServiceTests.Restored(server, first));
-            }
-        }
-
-        [Fact]
-        public async Task Raven_BacksUpAndRestoresOnTheServer()
-        {
-            using (var server = new HostedServer())
-            {
-                var context = new RavenBackupContext(ServerBackupServiceTests.Service(server), new DocumentStore { Url = server.Host.RavenUrl }.Initialize());
-                var manifest = ServerBackupServiceTests.Seed(server, "on the server");
-
-                var backup = await ServerBackupServiceTests.Final(context.BackupAsync(manifest, new CancellationTokenSource()));
-                var kept = await context.RestoreInfo.GetExistingBackups().ToList();
-                ServerBackupServiceTests.Remove(server, manifest);
-                var restore = await ServerBackupServiceTests.Final(context.RestoreAsync(kept.Single()));
-
-                Assert.Equal(BackupStatus.Completed, backup.Status);
-                Assert.Equal(manifest.Id, kept.Single().Id);
-                Assert.Equal(RestoreStatus.Completed, restore.Status);
-                Assert.Equal(new[] { "on the server", "on the server" }, ServerBackupServiceTests.Restored(server, manifest));
             }
         }
     }

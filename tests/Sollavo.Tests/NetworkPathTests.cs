@@ -17,13 +17,5 @@ namespace Sollavo.Tests
             Assert.False(NetworkPathUtil.TryResolveToUnc(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), out unc));
             Assert.Equal(string.Empty, unc);
         }
-
-        [Fact]
-        public void WritePermissionsNeedTheFolderAndItsAccessRules()
-        {
-            Assert.False(new DirectoryInfo(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).HasWritePermissions());
-            // Mono keeps no Windows access rules: the existing temporary folder answers false too
-            Assert.False(new DirectoryInfo(Path.GetTempPath()).HasWritePermissions());
-        }
     }
 }

@@ -24,7 +24,7 @@ namespace Sollavo.Tests
 {
     // The view models of the back up / restore returns dialogs over the server host stand-in and its Raven database.
     // Each test that makes a progress view model first drops the runner's synchronization context, so that the
-    // view model handles each report as it is made.
+    // view model handles each report as it is made; Dispose puts the runner's context back.
     [Collection(ProcessWideServices.Name)]
     public class ReturnsDialogsTests : IDisposable
     {
@@ -34,6 +34,7 @@ namespace Sollavo.Tests
         private readonly ServerBackupService _backupService;
         private readonly PreferenceRepository _preferences = new PreferenceRepository();
         private readonly UnityContainer _container = new UnityContainer();
+        private readonly SynchronizationContext _runnerContext = SynchronizationContext.Current;
         private string _chosenFolder;
 
         public ReturnsDialogsTests()
@@ -50,6 +51,7 @@ namespace Sollavo.Tests
         {
             LockingService.Current = null;
             _server.Dispose();
+            SynchronizationContext.SetSynchronizationContext(_runnerContext);
         }
 
         [Fact]

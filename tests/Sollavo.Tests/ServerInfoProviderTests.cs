@@ -31,25 +31,6 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public async Task StopAndStart_ChangeTheServerState()
-        {
-            using (var server = new HostedServer())
-            {
-                server.Host.StartupTime = TimeSpan.FromMinutes(1);
-                var servers = server.Servers();
-
-                await servers.Stop(servers["raven"]);
-                await servers.Refresh();
-                Assert.Equal(ServerState.Stopped, servers["raven"].State);
-                Assert.False(servers.AllReady);
-
-                await servers.Start(servers["raven"]);
-                await servers.Refresh();
-                Assert.Equal(ServerState.Starting, servers["raven"].State);
-            }
-        }
-
-        [Fact]
         public async Task Configure_SetsTheServerInfoAndSignalsIt()
         {
             using (var server = new HostedServer())

@@ -43,21 +43,10 @@ namespace Microsoft.Practices.Prism.Events
     {
         readonly List<Subscription> _subscriptions = new List<Subscription>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
-        {
-            return Subscribe(action, false);
-        }
-
-        // Without keepSubscriberReferenceAlive the subscriber is held weakly: once collected, it is dropped.
+        // A subscription holds its action, keeping the subscriber alive.
         public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
         {
-            var subscription = new Subscription
-            {
-                Token = new SubscriptionToken(),
-                Action = keepSubscriberReferenceAlive ? action : null,
-                Target = keepSubscriberReferenceAlive || action.Target == null ? null : new WeakReference(action.Target),
-                Method = action.Method
-            };
+            var subscription = new Subscription { Token = new SubscriptionToken(), Action = action };
             lock (_subscriptions)
             {
                 _subscriptions.Add(subscription);
@@ -79,8 +68,7 @@ namespace Microsoft.Practices.Prism.Events
             List<Action<TPayload>> actions;
             lock (_subscriptions)
             {
-                _subscriptions.RemoveAll(s => s.Target != null && !s.Target.IsAlive);
-                actions = _subscriptions.Select(s => s.GetAction()).Where(a => a != null).ToList();
+                actions = _subscriptions.Select(s => s.Action).ToList();
             }
 
             foreach (var action in actions)
@@ -93,24 +81,6 @@ namespace Microsoft.Practices.Prism.Events
         {
             public SubscriptionToken Token;
             public Action<TPayload> Action;
-            public WeakReference Target;
-            public System.Reflection.MethodInfo Method;
-
-            public Action<TPayload> GetAction()
-            {
-                if (Action != null)
-                {
-                    return Action;
-                }
-
-                var target = Target == null ? null : Target.Target;
-                if (Target != null && target == null)
-                {
-                    return null;
-                }
-
-                return (Action<TPayload>)Delegate.CreateDelegate(typeof(Action<TPayload>), target, Method);
-            }
         }
     }
 }

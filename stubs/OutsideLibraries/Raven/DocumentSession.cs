@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Raven.Abstractions.Commands;
 using Raven.Abstractions.Data;
@@ -200,12 +199,12 @@ namespace Raven.Client.Document
 
         public DocumentStream<T> Stream<T>(string startsWith)
         {
-            return new DocumentStream<T>(ReadStream<T>(startsWith, null, 0, int.MaxValue));
+            return new DocumentStream<T>(ReadStream<T>(startsWith, 0, int.MaxValue));
         }
 
         public Task<IAsyncEnumerator<StreamResult<T>>> StreamAsync<T>(string startsWith, string matches, int start, int pageSize)
         {
-            return Task.FromResult<IAsyncEnumerator<StreamResult<T>>>(new AsyncEnumerator<StreamResult<T>>(ReadStream<T>(startsWith, matches, start, pageSize).GetEnumerator()));
+            return Task.FromResult<IAsyncEnumerator<StreamResult<T>>>(new AsyncEnumerator<StreamResult<T>>(ReadStream<T>(startsWith, start, pageSize).GetEnumerator()));
         }
 
         // Unsaved changes are dropped.
@@ -256,11 +255,9 @@ namespace Raven.Client.Document
             }
         }
 
-        // matches: '|'-separated patterns with '*' and '?' for the part of the id after the prefix.
-        IEnumerable<StreamResult<T>> ReadStream<T>(string startsWith, string matches, int start, int pageSize)
+        IEnumerable<StreamResult<T>> ReadStream<T>(string startsWith, int start, int pageSize)
         {
-            return _database.Where(d => d.Id.StartsWith(startsWith, StringComparison.OrdinalIgnoreCase)
-                    && (matches == null || matches.Split('|').Any(m => Regex.IsMatch(d.Id.Substring(startsWith.Length), "^" + Regex.Escape(m).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase))))
+            return _database.Where(d => d.Id.StartsWith(startsWith, StringComparison.OrdinalIgnoreCase))
                 .Skip(start)
                 .Take(pageSize)
                 .Select(d => new StreamResult<T> { Document = (T)Materialize(d, typeof(T)) });

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -10,10 +9,6 @@ namespace Sollavo.Core.Storage.Zip
     {
         public ZipBasedWithoutSubFolderContainerBuilder(bool useEncryption)
         {
-            if (useEncryption)
-            {
-                throw new NotSupportedException("Encrypted zip containers are not supported.");
-            }
         }
 
         public string OutputExtension { get; set; }

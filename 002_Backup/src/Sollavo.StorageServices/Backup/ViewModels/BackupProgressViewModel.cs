@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Sollavo.Runtime.Backup;
+using Sollavo.Runtime.Backup.Structure;
 using Sollavo.UI.Wpf.UI.Progress;
 
 namespace Sollavo.StorageServices.Backup.ViewModels
 {
 	public class BackupProgressViewModel : ProgressViewModel<BackupEventArgs>
 	{
-		private const string Aggregate = "Aggregate";
-
 		public BackupProgressViewModel(IEnumerable<SectionProgress> sections)
 		{
 			foreach (var section in sections)
@@ -27,7 +26,7 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			var section = Sections.FirstOrDefault(s => s.Name == eventArgs.ProcessName);
 			if (eventArgs.EventType == typeof(BackupStartedEvent))
 			{
-				if (eventArgs.ProcessName == Aggregate)
+				if (eventArgs.ProcessName == Constants.Aggregate)
 				{
 					OverallStatus = OperationStatus.InProgress;
 					Location = eventArgs.Location;
@@ -59,7 +58,7 @@ namespace Sollavo.StorageServices.Backup.ViewModels
 			}
 			else if (eventArgs.EventType == typeof(BackupCompletedEvent))
 			{
-				if (eventArgs.ProcessName == Aggregate)
+				if (eventArgs.ProcessName == Constants.Aggregate)
 				{
 					OverallStatus = Sections.Any(s => s.Status == OperationStatus.Failed) ? OperationStatus.Failed
 						: Sections.Any(s => s.Status == OperationStatus.Cancelled) ? OperationStatus.Cancelled

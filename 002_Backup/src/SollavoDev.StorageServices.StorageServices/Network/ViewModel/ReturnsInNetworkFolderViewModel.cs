@@ -4,6 +4,7 @@ using Sollavo.Core.Preferences;
 using Sollavo.Core.Values;
 using Sollavo.Runtime.Backup;
 using Sollavo.Runtime.Structure.Forms.Common;
+using Sollavo.StorageServices.Export;
 using Sollavo.UI.Wpf.UI;
 
 // ReSharper disable CheckNamespace

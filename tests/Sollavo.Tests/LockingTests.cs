@@ -98,7 +98,7 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public void HeartbeatKeepsTheUsersOnlineLock()
+        public void HeartbeatKeepsTheUsersOnlineLockAndReleasesItAfterAUserSwitch()
         {
             // App.config sets a 50 ms heartbeat interval
             var heartbeat = new HeartbeatService();
@@ -108,22 +108,6 @@ namespace Sollavo.Tests
             {
                 Assert.True(SpinWait.SpinUntil(() => _locks.GetLockInfo(_onlineLock) != null, 5000));
                 Assert.Equal(DocumentType.Persistent, _locks.GetLockInfo(_onlineLock).DocType);
-            }
-            finally
-            {
-                heartbeat.Shutdown();
-            }
-        }
-
-        [Fact]
-        public void HeartbeatReleasesThePreviousUsersOnlineLockAfterAUserSwitch()
-        {
-            var heartbeat = new HeartbeatService();
-            LockingService.Current = _locks;
-            heartbeat.Run();
-            try
-            {
-                Assert.True(SpinWait.SpinUntil(() => _locks.GetLockInfo(_onlineLock) != null, 5000));
                 SignIn("Bob");
                 Assert.True(SpinWait.SpinUntil(() => _locks.GetLockInfo(_onlineLock) == null, 5000));
             }

@@ -1,9 +1,12 @@
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Raven.Client.Document;
 using Sollavo.ServerHost.Client.BackupRestore;
+using Sollavo.StorageServices.Raven;
 using Xunit;
 
 namespace Sollavo.Tests
@@ -30,6 +33,19 @@ namespace Sollavo.Tests
                 Assert.Equal(new[] { first.Id, second.Id }.OrderBy(id => id), existing.Select(m => m.Id).OrderBy(id => id));
                 Assert.Equal(RestoreStatus.Completed, restore.Status);
                 Assert.Equal(new[] { "Smith 2023", "Smith 2023" }, ServerBackupServiceTests.Restored(server, first));
+            }
+        }
+
+        [Fact]
+        public async Task FileSystem_DownloadFailing_EndsTheBackupWithTheError()
+        {
+            using (var server = new HostedServer())
+            using (var silent = new HostedServer(false))
+            {
+                var service = new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + silent.Port + "/", null);
+                var context = new FileSystemBackupContext(service, server.Folder, null);
+
+                await Assert.ThrowsAsync<HttpRequestException>(() => ServerBackupServiceTests.Final(context.BackupAsync(ServerBackupServiceTests.Seed(server, "Smith"), new CancellationTokenSource())));
             }
         }
     }

@@ -28,6 +28,7 @@ namespace Sollavo.Tests
 
         private readonly IDocumentStore _store = new DocumentStore { Url = "memory://restore/" + Guid.NewGuid() }.Initialize();
         private readonly List<string> _runs = new List<string>();
+        private readonly Locks _locks = new Locks();
 
         [Fact]
         public void RestoresInDependencyOrderThroughBulkInsert()
@@ -60,6 +61,17 @@ namespace Sollavo.Tests
         }
 
         [Fact]
+        public void ShowsARestoreThatCannotTakeItsLockAsFailed()
+        {
+            _locks.HeldElsewhere = true;
+
+            var progress = Restore(false, Restorer("Clients", 1));
+
+            Assert.Equal(OperationStatus.Failed, progress.OverallStatus);
+            Assert.Empty(_runs);
+        }
+
+        [Fact]
         public void RefusesRestorersThatDependOnEachOther()
         {
             Assert.Throws<Exception>(() => new DatabaseRestoreService(new[] { Restorer("Clients", 1, "Returns"), Restorer("Returns", 2, "Clients") }, null));
@@ -78,7 +90,7 @@ namespace Sollavo.Tests
                 container.ComposeExportedValue(restorer);
             }
             var service = container.GetExportedValue<IDatabaseRestoreService>();
-            LockingService.Current = new FreeLocks();
+            LockingService.Current = _locks;
 
             // made without the test runner's synchronization context, the view model handles each report as it is made
             var runnerContext = SynchronizationContext.Current;
@@ -153,10 +165,11 @@ namespace Sollavo.Tests
             }
         }
 
-        // Test double: no one else holds a lock (RavenLockingService lives in 002); the restore only acquires one.
-        private class FreeLocks : ILockingService
+        // Test double: the lock is free unless someone else holds it (RavenLockingService lives in 002); the restore only acquires one.
+        private class Locks : ILockingService
         {
-            public IDisposable AcquireLock(string id, string reason) { return Disposable.Empty; }
+            public bool HeldElsewhere { get; set; }
+            public IDisposable AcquireLock(string id, string reason) { return HeldElsewhere ? null : Disposable.Empty; }
             public bool AcquirePersistentLock(string id, string reason) { throw new NotSupportedException(); }
             public IEnumerable<Lock> GetLocks(IEnumerable<string> ids) { throw new NotSupportedException(); }
             public IDictionary<string, Lock> GetAllLocks() { throw new NotSupportedException(); }

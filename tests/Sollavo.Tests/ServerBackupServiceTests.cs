@@ -131,5 +131,24 @@ namespace Sollavo.Tests
                 Assert.Equal(BackupStatus.Completed, (await service.GetBackupStatusAsync(completed.Id)).Status);
             }
         }
+
+        [Fact]
+        public async Task RestoreSkippedByTheServer_IsFinal()
+        {
+            using (var server = new HostedServer(false))
+            {
+                var service = new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + server.Port + "/", null);
+                var restore = RestoreManifest.FromBackup(Seed(server, "skipped"));
+                var updates = service.QueueRestoreAsync(restore);
+                await updates;
+                using (var session = new DocumentStore { Url = server.Host.RavenUrl }.Initialize().OpenSession())
+                {
+                    session.Load<RestoreManifest>(restore.Id).Status = RestoreStatus.Skipped;
+                    session.SaveChanges();
+                }
+
+                Assert.Equal(RestoreStatus.Skipped, (await Final(updates)).Status);
+            }
+        }
     }
 }

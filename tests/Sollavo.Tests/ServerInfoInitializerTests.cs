@@ -39,7 +39,7 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public async Task Init_ServerStartingLater_ThrowsEmptyEndpoints()
+        public async Task Init_ServerStartingLater_ThrowsTimeout()
         {
             using (var server = new HostedServer())
             {
@@ -48,7 +48,7 @@ namespace Sollavo.Tests
 
                 var error = Assert.Throws<ServerInitializerException>(() => new ServerInfoInitializer(() => new ServerInfoProvider(server.Host.EndpointsUrl)));
 
-                Assert.Equal("Server endpoints are empty", error.Message);
+                Assert.StartsWith("Network Initialization Error.", error.Message);
             }
         }
 

@@ -132,17 +132,19 @@ namespace Sollavo.Tests
         }
 
         [Fact]
-        public void Load_BytesNotMatchingTheServersHash_ReturnsNothingAndDropsTheItem()
+        public void Load_BytesNotMatchingTheServersHash_ReturnsNothingAndDropsOnlyTheCachedItem()
         {
             using (var server = new HostedServer())
             {
-                var accessor = Accessor(server);
-                accessor.Save(new Note { Id = "n1", Text = "clean" });
+                var cache = new MemoryCache();
+                Accessor(server, cache).Save(new Note { Id = "n1", Text = "cached" });
+                Accessor(server).Save(new Note { Id = "n1", Text = "clean" });
                 var file = Path.Combine(server.Host.DataFolder, "Notes", "n1");
                 File.WriteAllText(file, "{\"Id\":\"n1\",\"Text\":\"scanned\"}");
 
-                Assert.Null(accessor.Load<Note>("n1"));
-                Assert.False(File.Exists(file));
+                Assert.Null(Accessor(server, cache).Load<Note>("n1"));
+                Assert.True(File.Exists(file));
+                Assert.Null(cache.GetETag(DataAccessAttribute.ResolveAttribute<Note>("n1")));
             }
         }
 

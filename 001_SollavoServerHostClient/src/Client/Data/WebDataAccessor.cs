@@ -180,7 +180,9 @@ namespace Sollavo.ServerHost.Client.Data {
 
 				if ( actualResponseEteag != headers["ETag"] ) {
 					//boot the cache!
-					this.Delete<T>( id );
+					if ( CanCache( att ) ) {
+						Cache.Delete( att );
+					}
 
 					//Return the default value of the Type; don't attempt any serialization of the now invalid result
 					return default(T);

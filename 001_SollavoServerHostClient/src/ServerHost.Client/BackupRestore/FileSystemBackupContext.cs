@@ -92,49 +92,58 @@ namespace Sollavo.ServerHost.Client.BackupRestore
 			var obs = await _backupService.QueueBackupAsync(manifest);
 			return Observable.Create<BackupManifest>(observer => obs.Subscribe(async backupManifest =>
 			{
-				if (CheckIfCanceled(observer, backupManifest, cancellationTokenSource))
-				{
-					return;
-				}
-				if (ServerBackupService.NotInFinalState(backupManifest))
-				{
-					observer.OnNext(backupManifest);
-					return;
-				}
-				if (backupManifest.Status != BackupStatus.Completed)
-				{
-					ForwardManifestAndComplete(observer, backupManifest);
-					return;
-				}
-				var download = await _backupService.DownloadBackupAsync(manifest.Id);
-				if (CheckIfCanceled(observer, backupManifest, cancellationTokenSource))
-				{
-					return;
-				}
-				var manifestName = (string.IsNullOrEmpty(manifest.Description) ? manifest.Name : manifest.Description).RemoveInvalidFileNameCharacters();
-				var fileName = Enumerable.Range(0, int.MaxValue)
-					.Select(i => Path.Combine(_path, manifestName + (i == 0 ? "" : " (" + i + ")") + ".atxbackup"))
-					.FirstOrDefault(f => !File.Exists(f));
 				try
 				{
-					using (var fileStream = File.Create(fileName))
+					if (CheckIfCanceled(observer, backupManifest, cancellationTokenSource))
 					{
-						await download.CopyToAsync(fileStream);
+						return;
 					}
+					if (ServerBackupService.NotInFinalState(backupManifest))
+					{
+						observer.OnNext(backupManifest);
+						return;
+					}
+					if (backupManifest.Status != BackupStatus.Completed)
+					{
+						ForwardManifestAndComplete(observer, backupManifest);
+						return;
+					}
+					var download = await _backupService.DownloadBackupAsync(manifest.Id);
+					if (CheckIfCanceled(observer, backupManifest, cancellationTokenSource))
+					{
+						download.Dispose();
+						return;
+					}
+					var manifestName = (string.IsNullOrEmpty(manifest.Description) ? manifest.Name : manifest.Description).RemoveInvalidFileNameCharacters();
+					var fileName = Enumerable.Range(0, int.MaxValue)
+						.Select(i => Path.Combine(_path, manifestName + (i == 0 ? "" : " (" + i + ")") + ".atxbackup"))
+						.FirstOrDefault(f => !File.Exists(f));
+					try
+					{
+						using (download)
+						using (var fileStream = File.Create(fileName))
+						{
+							await download.CopyToAsync(fileStream);
+						}
+					}
+					catch (Exception ex)
+					{
+						cancellationTokenSource.Cancel();
+						backupManifest.Status = BackupStatus.Cancelled;
+						ForwardManifestAndComplete(observer, backupManifest);
+						Logger.WriteException(LogEventType.Critical, "Could not save backup to local storage", ex);
+						if (_couldNotStoreFileAction != null)
+						{
+							_couldNotStoreFileAction();
+						}
+						return;
+					}
+					ForwardManifestAndComplete(observer, backupManifest);
 				}
 				catch (Exception ex)
 				{
-					cancellationTokenSource.Cancel();
-					backupManifest.Status = BackupStatus.Cancelled;
-					ForwardManifestAndComplete(observer, backupManifest);
-					Logger.WriteException(LogEventType.Critical, "Could not save backup to local storage", ex);
-					if (_couldNotStoreFileAction != null)
-					{
-						_couldNotStoreFileAction();
-					}
-					return;
+					observer.OnError(ex);
 				}
-				ForwardManifestAndComplete(observer, backupManifest);
 			}, observer.OnError));
 		}
 		public async System.Threading.Tasks.Task<System.IObservable<RestoreManifest>> RestoreAsync(BackupManifest manifest)
@@ -147,7 +156,11 @@ namespace Sollavo.ServerHost.Client.BackupRestore
 			{
 				return Observable.Empty<RestoreManifest>();
 			}
-			var uploaded = await _backupService.UploadBackupAsync(File.OpenRead(existing.Item1));
+			BackupManifest uploaded;
+			using (var file = File.OpenRead(existing.Item1))
+			{
+				uploaded = await _backupService.UploadBackupAsync(file);
+			}
 			var restoreManifest = RestoreManifest.FromBackup(uploaded);
 			return await _backupService.QueueRestoreAsync(restoreManifest);
 		}

@@ -79,7 +79,7 @@ namespace Sollavo.ServerHost.Client.Administration
             servers.Refresh().Wait();
             if (servers.AllReady) return servers;
 
-            bool startingSoon = true;
+            bool startingSoon = false;
 
             if (servers.ExpectedStartupTime < DateTime.UtcNow.AddSeconds(2))
             {

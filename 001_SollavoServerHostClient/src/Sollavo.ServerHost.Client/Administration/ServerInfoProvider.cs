@@ -102,19 +102,25 @@ namespace Sollavo.ServerHost.Client.Administration
         /// <summary>
         /// Stops the server described by the specified <see cref="ServerInfo"/>.
         /// </summary>
-        public Task Stop(ServerInfo serverInfo)
+        public async Task Stop(ServerInfo serverInfo)
         {
             var uri = GetUri(serverInfo, "stop");
-            return new WebClient().UploadStringTaskAsync(uri, "POST", "");
+            using (var wc = new WebClient())
+            {
+                await wc.UploadStringTaskAsync(uri, "POST", "");
+            }
         }
 
         /// <summary>
         /// Starts the server described by the specified <see cref="ServerInfo"/>.
         /// </summary>
-        public Task Start(ServerInfo serverInfo)
+        public async Task Start(ServerInfo serverInfo)
         {
             var uri = GetUri(serverInfo, "startasync");
-            return new WebClient().UploadStringTaskAsync(uri, "POST", "");
+            using (var wc = new WebClient())
+            {
+                await wc.UploadStringTaskAsync(uri, "POST", "");
+            }
         }
 
         /// <summary>
@@ -148,7 +154,9 @@ namespace Sollavo.ServerHost.Client.Administration
                 {
                     if (ex.Response == null)
                         throw;
-                    throw new Exception(new StreamReader(ex.Response.GetResponseStream()).ReadToEnd(), ex);
+                    using (ex.Response)
+                    using (var reader = new StreamReader(ex.Response.GetResponseStream()))
+                        throw new Exception(reader.ReadToEnd(), ex);
                 }
             }
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Net.Http;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -49,15 +50,15 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                 async o =>
                 {
                     var updates = new ReplaySubject<BackupManifest>();
-                    _database.Changes().ForDocument(manifest.Id)
+                    var changes = _database.Changes().ForDocument(manifest.Id)
                                      .Select(cn => new {cn, status = GetBackupStatusAsync(cn.Id)})
                                      .Where(e => e.status != null && e.status.Result != null)
                                      .Select(e => e.status.Result)
                                      .Subscribe(updates);
                     var statusTask = GetBackupStatusAsync(manifest.Id);
                     var manifestFromDb = await statusTask;
-                    return TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
-                                  .Subscribe(o);
+                    return new CompositeDisposable(changes, TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
+                                  .Subscribe(o));
                 });
         }
 
@@ -74,7 +75,7 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                 async o =>
                 {
                     var updates = new ReplaySubject<RestoreManifest>();
-                    _database.Changes().ForDocument(manifest.Id)
+                    var changes = _database.Changes().ForDocument(manifest.Id)
                         .Select(
                             cn => new { cn, status = GetRestoreStatusAsync(cn.Id) })
                         .Where(e => e.status != null && e.status.Result != null)
@@ -84,24 +85,24 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                     var statusTask = GetRestoreStatusAsync(manifest.Id);
                     var manifestFromDb = await statusTask;
 
-                    return TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
-                        .Subscribe(o);
+                    return new CompositeDisposable(changes, TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
+                        .Subscribe(o));
                 });
         }
 
-        public Task<BackupManifest> GetBackupStatusAsync(string id)
+        async public Task<BackupManifest> GetBackupStatusAsync(string id)
         {
             using (var session = _database.OpenAsyncSession())
             {
-                return session.LoadAsync<BackupManifest>(id);
+                return await session.LoadAsync<BackupManifest>(id).ConfigureAwait(false);
             }
         }
 
-        public Task<RestoreManifest> GetRestoreStatusAsync(string id)
+        async public Task<RestoreManifest> GetRestoreStatusAsync(string id)
         {
             using (var session = _database.OpenAsyncSession())
             {
-                return session.LoadAsync<RestoreManifest>(id);
+                return await session.LoadAsync<RestoreManifest>(id).ConfigureAwait(false);
             }
         }
 
@@ -120,6 +121,7 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                 UriBuilder uriBuilder = new UriBuilder(_fileServerUrl);
                 uriBuilder.Path += "backup";
                 var result = await client.PutAsync(uriBuilder.Uri, new StreamContent(stream));
+                result.EnsureSuccessStatusCode();
                 var manifestString = await result.Content.ReadAsStringAsync();
                 return JsonConvert.DeserializeObject<BackupManifest>(manifestString);
             }
@@ -168,7 +170,7 @@ namespace Sollavo.ServerHost.Client.BackupRestore
 
         private static bool NotInFinalState(RestoreManifest m)
         {
-            return m.Status != RestoreStatus.Completed && m.Status != RestoreStatus.Failed && m.Status != RestoreStatus.Cancelled;
+            return m.Status != RestoreStatus.Completed && m.Status != RestoreStatus.Failed && m.Status != RestoreStatus.Cancelled && m.Status != RestoreStatus.Skipped;
         }
 
         static IObservable<T> TakeWhileInclusive<T>(IObservable<T> source, Func<T, bool> predicate)

@@ -92,6 +92,7 @@ namespace Sollavo.ServerHost.Client.RestoreFromFiles
                     {
                         if (serviceLock == null)
                         {
+                            progress.Report(new RestoreProgressEventArgs(RestoreProgressEventType.Failed));
                             return;
                         }
 

@@ -25,7 +25,9 @@ namespace Sollavo.ServerHost.Client.SlidingWindow {
 			using ( IDocumentSession session = _docStoreProvider.Result.OpenSession() ) {
 				return session
 					.Query<RetentionPolicy>()
-					.Customize( x => x.WaitForNonStaleResultsAsOfNow() );
+					.Customize( x => x.WaitForNonStaleResultsAsOfNow() )
+					.ToList()
+					.AsQueryable();
 			}
 		}
 

@@ -38,6 +38,9 @@ namespace Sollavo.Tests
 
             viewModel.FilesLocation = Path.Combine(_root, "FilesBackups");
             Assert.Equal(IllegalSubfolder, viewModel.ErrorMessage);
+
+            viewModel.Preference = null;
+            Assert.Equal(Path.Combine(_root, "FilesBackups"), viewModel.BackupLocation);
         }
     }
 }

@@ -65,6 +65,17 @@ namespace Sollavo.Tests
 
             Assert.Equal(_network, viewModel.SelectedPath);
             Assert.Equal(new[] { _network }, viewModel.NetworkPathHistory);
+            viewModel.NetworkPathHistory.Add("/srv/archive");
+            Assert.Equal(new[] { _network, "/srv/archive" }, NetworkPreferenceAccessor.NetworkPathHistory(item.Value));
+
+            var other = new PreferenceItem(new PreferenceRepository(), NetworkPreferences.NetworkPathStorage, Variant.Empty);
+            other.Value = Variant.Create(new Variant[] { "/srv/other", "/srv/other" });
+            viewModel.Preference = other;
+            Assert.Equal(new[] { "/srv/other" }, NetworkPreferenceAccessor.NetworkPathHistory(other.Value));
+            Assert.Equal(new[] { "/srv/other" }, viewModel.NetworkPathHistory);
+
+            viewModel.Preference = null;
+            Assert.Equal("/srv/other", viewModel.SelectedPath);
         }
 
         private NetworkModule Initialize()

@@ -54,7 +54,7 @@ namespace Sollavo.StorageServices.Backup
         protected override void CheckCollectionFinished(CollectionProgress collection, BackupManifest manifest)
         {
             // for atomic collections the real item count is taken from the manifest once the collection is finished
-            if (collection.Finished && collection.Atomic && !manifest.BackupCollections.IsEmpty() && !manifest.BackupFileCollections.IsEmpty())
+            if (collection.Finished && collection.Atomic && (!manifest.BackupCollections.IsEmpty() || !manifest.BackupFileCollections.IsEmpty()))
             {
                 var totalItems = manifest.BackupCollections.Sum(c => c.Count) + manifest.BackupFileCollections.Sum(c => c.Count);
                 if (totalItems != collection.Count) // if the count differs from what was expected, set the total and completed counts to it

@@ -19,7 +19,7 @@ namespace Sollavo.StorageServices.Export
     {
         private const string FormsetExportServiceName = "ExportFormsets";
 
-        private static readonly SynchronizedActionExecutor Executor = new SynchronizedActionExecutor();
+        private readonly SynchronizedActionExecutor Executor = new SynchronizedActionExecutor();
         private readonly IUnityContainer _container;
         private readonly PreferenceRepository _preferences;
 

@@ -80,19 +80,20 @@ namespace Sollavo.StorageServices
                 var driveLetter = GetDriveLetter(localPath);
 
                 // Query WMI if the drive is a network drive, and if so the UNC path for it
-                var disk = new ManagementObject { Path = new ManagementPath($"Win32_LogicalDisk='{driveLetter}'") };
-
-                // Drive type 4 is a network drive
-                if (Convert.ToUInt32(disk["DriveType"]) != 4u)
+                using (var disk = new ManagementObject { Path = new ManagementPath($"Win32_LogicalDisk='{driveLetter}'") })
                 {
-                    return false;
+                    // Drive type 4 is a network drive
+                    if (Convert.ToUInt32(disk["DriveType"]) != 4u)
+                    {
+                        return false;
+                    }
+
+                    var description = Convert.ToString(disk["ProviderName"]);
+
+                    // The resulting path will not be exactly the same; just replace the mapped drive letter with the UNC path
+                    uncPath = localPath.Replace(driveLetter, description);
+                    return true;
                 }
-
-                var description = Convert.ToString(disk["ProviderName"]);
-
-                // The resulting path will not be exactly the same; just replace the mapped drive letter with the UNC path
-                uncPath = localPath.Replace(driveLetter, description);
-                return true;
             }
             catch (Exception)
             {

@@ -55,7 +55,11 @@ namespace Sollavo.StorageServices
         /// </summary>
         public DateTime InstallDate
         {
-            get { return Convert.ToDateTime(_managementObject["InstallDate"]); }
+            get
+            {
+                var installDate = _managementObject["InstallDate"];
+                return installDate == null ? DateTime.MinValue : ManagementDateTimeConverter.ToDateTime(installDate.ToString());
+            }
         }
         
         /// <summary>
@@ -123,7 +127,10 @@ namespace Sollavo.StorageServices
                 null
             };
 
-            return (MethodStatus) Convert.ToUInt32(mc.InvokeMethod("Create", parameters));
+            using (mc)
+            {
+                return (MethodStatus) Convert.ToUInt32(mc.InvokeMethod("Create", parameters));
+            }
         }
 
         /// <summary>
@@ -146,12 +153,14 @@ namespace Sollavo.StorageServices
         {
             IList<SharedFolder> sharedFolders = new List<SharedFolder>();
 
-            var mcShares = new ManagementClass("Win32_Share");
-            
-            foreach (var mo in mcShares.GetInstances())
+            using (var mcShares = new ManagementClass("Win32_Share"))
+            using (var instances = mcShares.GetInstances())
             {
-                var folder = new SharedFolder((ManagementObject) mo);
-                sharedFolders.Add(folder);
+                foreach (var mo in instances)
+                {
+                    var folder = new SharedFolder((ManagementObject) mo);
+                    sharedFolders.Add(folder);
+                }
             }
 
             return sharedFolders;
@@ -195,7 +204,7 @@ namespace Sollavo.StorageServices
 
                 if (TryGetUncPathForFolder(parentFolderFullName, out parentUncPath))
                 {
-                    uncPath = localPath.Replace(parentFolderFullName.TrimEnd('\\'), parentUncPath.TrimEnd('\\'));
+                    uncPath = currentFolder.FullName.Replace(parentFolderFullName.TrimEnd('\\'), parentUncPath.TrimEnd('\\'));
                     return true;
                 }
             }
@@ -228,7 +237,7 @@ namespace Sollavo.StorageServices
         /// </remarks>
         public static IEnumerable<SharedFolder> GetSharesForFolder(string folderPath)
         {
-            return GetAllShares().Where(s => s.Path == folderPath && !s.Name.Contains("$")).ToList();
+            return GetAllShares().Where(s => string.Equals(s.Path.TrimEnd('\\'), folderPath.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase) && !s.Name.Contains("$")).ToList();
         }
 
         /// <summary>

@@ -51,10 +51,12 @@ namespace Sollavo.StorageServices.Network.UI
         {
             e.Handled = true;
 
-            var fd = new FolderBrowserDialog();
-            if (fd.ShowDialog() != DialogResult.OK) return;
+            using (var fd = new FolderBrowserDialog())
+            {
+                if (fd.ShowDialog() != DialogResult.OK) return;
 
-            ViewModel.UpdateNetworkPathHistory(fd.SelectedPath);
+                ViewModel.UpdateNetworkPathHistory(fd.SelectedPath);
+            }
         }
     }
 }

@@ -115,16 +115,17 @@ namespace Sollavo.StorageServices.Network.ViewModels
 
         private void BrowseToPath()
         {
-            var fd = new FolderBrowserDialog
+            using (var fd = new FolderBrowserDialog
             {
                 SelectedPath = NetworkPath,
                 ShowNewFolderButton = ShowNewFolderCommand
-            };
+            })
+            {
+                if (fd.ShowDialog() != DialogResult.OK) return;
 
-            if (fd.ShowDialog() != DialogResult.OK) return;
-
-            NetworkPath = fd.SelectedPath;
-            UpdateNetworkPathHistory();
+                NetworkPath = fd.SelectedPath;
+                UpdateNetworkPathHistory();
+            }
         }
 
         protected void EnsureCurrentPathIsSet()

@@ -124,6 +124,9 @@ namespace Sollavo.StorageServices.Backup.UI
         }
         private void InitializeValues()
         {
+            if (_preference == null)
+                return;
+
             _backupAndFilesLocations = new List<string>();
             _backupAndFilesLocations.AddRange(_preference.Value.AsValueList.Select(l => l.AsString));
             ErrorMessage = string.Empty;

@@ -42,13 +42,13 @@ namespace Sollavo.StorageServices.Raven
         {
             get 
             {
-                if (WasDisposed)
-                {
-                    throw new ObjectDisposedException("LazyDocumentStore", "The document store has already been disposed and cannot be used.");
-                }
-                
                 lock (_lockObj)
                 {
+                    if (WasDisposed)
+                    {
+                        throw new ObjectDisposedException("LazyDocumentStore", "The document store has already been disposed and cannot be used.");
+                    }
+
                     return _inner.Value;
                 }
             }
@@ -168,19 +168,22 @@ namespace Sollavo.StorageServices.Raven
 
         public void Dispose()
         {
-            if (_isDisposed)
+            lock (_lockObj)
             {
-                return;
-            }
+                if (_isDisposed)
+                {
+                    return;
+                }
 
-            _isDisposed = true;
+                _isDisposed = true;
 
-            if (_inner != null && _inner.IsValueCreated)
-            {
-                var store = _inner.Value;
+                if (_inner != null && _inner.IsValueCreated)
+                {
+                    var store = _inner.Value;
 
-                store.AfterDispose -= LogInnerDispose;
-                store.Dispose();
+                    store.AfterDispose -= LogInnerDispose;
+                    store.Dispose();
+                }
             }
         }
 

@@ -44,6 +44,11 @@ namespace Sollavo.StorageServices.Network.ViewModels
                 }
 
                 _preferenceItem = value;
+                if (_preferenceItem == null)
+                    return;
+
+                // the history shown so far is not this item's: Handler must not store it into the item
+                _networkPathHistory = null;
                 SelectedPath = NetworkPreferenceAccessor.SelectedNetworkPath(_preferenceItem.Value);
                 if (_resolver.RequiresResolving(SelectedPath))
                 {
@@ -80,6 +85,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
 
         protected virtual void PreferenceValueResetHandler(object sender, EventArgs args)
         {
+            _networkPathHistory = null;
             SelectedPath = NetworkPreferenceAccessor.SelectedNetworkPath(_preferenceItem.Value);
             if (_resolver.RequiresResolving(SelectedPath))
             {
@@ -89,6 +95,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
             }
 
             NetworkPathHistory = new ObservableCollection<String>(NetworkPreferenceAccessor.NetworkPathHistory(_preferenceItem.Value));
+            NetworkPathHistory.CollectionChanged += Handler;
         }
     }
 }

@@ -4,9 +4,7 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Raven.Client.Document;
 using Sollavo.ServerHost.Client.BackupRestore;
-using Sollavo.StorageServices.Raven;
 using Xunit;
 
 namespace Sollavo.Tests
@@ -42,7 +40,7 @@ namespace Sollavo.Tests
             using (var server = new HostedServer())
             using (var silent = new HostedServer(false))
             {
-                var service = new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + silent.Port + "/", null);
+                var service = ServerBackupServiceTests.Service(server, silent.Port);
                 var context = new FileSystemBackupContext(service, server.Folder, null);
 
                 await Assert.ThrowsAsync<HttpRequestException>(() => ServerBackupServiceTests.Final(context.BackupAsync(ServerBackupServiceTests.Seed(server, "Smith"), new CancellationTokenSource())));

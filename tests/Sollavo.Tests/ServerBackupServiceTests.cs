@@ -66,6 +66,12 @@ namespace Sollavo.Tests
             return new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), server.Servers());
         }
 
+        // The service over the server's database, with its backup files served at another port (one that may not listen).
+        internal static ServerBackupService Service(HostedServer server, int fileServerPort)
+        {
+            return new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + fileServerPort + "/", null);
+        }
+
         [Fact]
         public async Task BackupThenRestore_AreFollowedToTheirFinalStatus()
         {
@@ -112,7 +118,7 @@ namespace Sollavo.Tests
         {
             using (var server = new HostedServer(false))
             {
-                var service = new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + server.Port + "/", null);
+                var service = Service(server, server.Port);
                 var pendingBackup = Seed(server, "pending");
                 await service.QueueBackupAsync(pendingBackup);
                 var pendingRestore = RestoreManifest.FromBackup(pendingBackup);
@@ -137,7 +143,7 @@ namespace Sollavo.Tests
         {
             using (var server = new HostedServer(false))
             {
-                var service = new ServerBackupService(new RavenDatabase(new DocumentStore { Url = server.Host.RavenUrl }.Initialize()), "http://127.0.0.1:" + server.Port + "/", null);
+                var service = Service(server, server.Port);
                 var restore = RestoreManifest.FromBackup(Seed(server, "skipped"));
                 var updates = service.QueueRestoreAsync(restore);
                 await updates;

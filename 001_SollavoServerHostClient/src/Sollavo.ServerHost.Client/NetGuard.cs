@@ -99,14 +99,12 @@ namespace Sollavo.ServerHost.Client
             var retryCount = 0;
             var retry = false;
             Exception lastException;
-            T result;
 
             do
             {
                 try
                 {
-                    result = func();
-                    return result;
+                    return func();
                 }
                 catch (WebException webException)
                 {
@@ -146,15 +144,13 @@ namespace Sollavo.ServerHost.Client
             var retryCount = 0;
             var retry = false;
             Exception lastException;
-            T result;
 
             do
             {
                 try
                 {
 
-                    result = await func().ConfigureAwait(false);
-                    return result;
+                    return await func().ConfigureAwait(false);
                 }
                 catch (WebException webException)
                 {

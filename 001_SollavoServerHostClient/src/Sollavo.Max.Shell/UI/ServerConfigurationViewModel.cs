@@ -37,7 +37,7 @@ namespace Sollavo.Max.Shell.UI
         }
 
         private UdpClient _client;
-        private DispatcherTimer _broadcastDispatcher;
+        private DispatcherTimer _broadcastTimer;
 
         public const string AddServerManually = "Add ATX Tax Server";
         private Object _lockObject = new object();
@@ -112,8 +112,8 @@ namespace Sollavo.Max.Shell.UI
             SendBroadcast(null,EventArgs.Empty);
             _client.BeginReceive(ReceiveCallback, null);
 
-            _broadcastDispatcher = new DispatcherTimer(TimeSpan.FromSeconds(5),DispatcherPriority.Normal,SendBroadcast,Application.Current.Dispatcher);
-            _broadcastDispatcher.Start();
+            _broadcastTimer = new DispatcherTimer(TimeSpan.FromSeconds(5),DispatcherPriority.Normal,SendBroadcast,Application.Current.Dispatcher);
+            _broadcastTimer.Start();
         }
 
         private void SendBroadcast(object obj, EventArgs args)
@@ -206,8 +206,8 @@ namespace Sollavo.Max.Shell.UI
 
             _broadcastPort = args.Item;
             SendBroadcast(null, EventArgs.Empty);
-            _broadcastDispatcher.Stop();
-            _broadcastDispatcher.Start();
+            _broadcastTimer.Stop();
+            _broadcastTimer.Start();
         }
 
         public EventHandler<CancelEventArgs<int>> PromptForNewPort;
@@ -221,7 +221,7 @@ namespace Sollavo.Max.Shell.UI
 
             _disposed = true;
 
-            _broadcastDispatcher.Stop();
+            _broadcastTimer.Stop();
             _client.Close();
             _serverNotification.OnCompleted();
             _serverNotification.Dispose();

@@ -40,10 +40,10 @@ namespace Sollavo.ServerHost.Client.Administration
                 Version = new Version(0, 0, 0, 0);
                 RequiredFeatures = Enumerable.Empty<string>();
 
-                var infov = GetServers();
+                var servers = GetServers();
 
-                var raven = infov["raven"];
-                var webServer = infov["WebServer"];
+                var raven = servers["raven"];
+                var webServer = servers["WebServer"];
 
                 if (raven == null || webServer == null || raven.EndPoint.IsNullOrWhiteSpace() || webServer.EndPoint.IsNullOrWhiteSpace())
                     throw new ServerInitializerException("Server endpoints are empty");
@@ -52,8 +52,8 @@ namespace Sollavo.ServerHost.Client.Administration
                 _endPoints.Add("WebServer", webServer.EndPoint);
                 _endPoints.Add("data", dataEndpoint);
 
-                Version = infov.Version;
-                RequiredFeatures = infov.RequiredFeatures;
+                Version = servers.Version;
+                RequiredFeatures = servers.RequiredFeatures;
                 CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
 
             }
@@ -71,7 +71,7 @@ namespace Sollavo.ServerHost.Client.Administration
         }
 
         /// <summary>
-        /// Gets an instance of a IServerHostInfoProvider initialized with current network endpoint.
+        /// Gets an instance of a IServerInfoProvider initialized with current network endpoint.
         /// </summary>
         IServerInfoProvider GetServers()
         {

@@ -55,8 +55,7 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                                      .Where(e => e.status != null && e.status.Result != null)
                                      .Select(e => e.status.Result)
                                      .Subscribe(updates);
-                    var statusTask = GetBackupStatusAsync(manifest.Id);
-                    var manifestFromDb = await statusTask;
+                    var manifestFromDb = await GetBackupStatusAsync(manifest.Id);
                     return new CompositeDisposable(changes, TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
                                   .Subscribe(o));
                 });
@@ -82,8 +81,7 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                         .Select(e => e.status.Result)
                         .Subscribe(updates);
 
-                    var statusTask = GetRestoreStatusAsync(manifest.Id);
-                    var manifestFromDb = await statusTask;
+                    var manifestFromDb = await GetRestoreStatusAsync(manifest.Id);
 
                     return new CompositeDisposable(changes, TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
                         .Subscribe(o));

@@ -168,17 +168,17 @@ namespace Sollavo.ServerHost.Client.Data {
 			} );
 
 
-			string actualResponseEteag = null;
+			string actualResponseETag = null;
 			if ( headers != null && headers.AllKeys.Contains( "ETag" ) && bytes != null ) {
 				//Confirm the hash of the data matches the stated hash given by the server.
 				//This can detect errors introduced by service naunce standards like anty virus scanning
 				//Which indiscriminantly changes files as put on the network.
 				var hash = HashGenerator.GetHash( bytes );
-				actualResponseEteag = string.Format(
+				actualResponseETag = string.Format(
 					"\"{0}\"",
 					hash );
 
-				if ( actualResponseEteag != headers["ETag"] ) {
+				if ( actualResponseETag != headers["ETag"] ) {
 					//boot the cache!
 					if ( CanCache( att ) ) {
 						Cache.Delete( att );
@@ -202,11 +202,11 @@ namespace Sollavo.ServerHost.Client.Data {
 			}
 
 			var obj = serializer.Deserialize( bytes, typeof( T ), id );
-			if ( !string.IsNullOrWhiteSpace( actualResponseEteag ) && CanCache(att) && actualResponseEteag != eTag ) {
+			if ( !string.IsNullOrWhiteSpace( actualResponseETag ) && CanCache(att) && actualResponseETag != eTag ) {
 				try {
 					Cache.Save( bytes, att );
 
-					Cache.SetETag( att, actualResponseEteag );
+					Cache.SetETag( att, actualResponseETag );
 				} catch ( IOException e ) {
 					LogFactory.GetCurrentClassLogger()
 						.WarnException( "Unable to save file to local cache.", e );

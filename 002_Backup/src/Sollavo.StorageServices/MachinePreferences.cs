@@ -35,7 +35,7 @@ namespace Sollavo.StorageServices
             IntrinsicType = typeof(Dictionary<string, DateTime>), 
             Metadata = 
             { 
-                { PreferenceMetadata.Type, (Variant)"Machine" }
+                { PreferenceMetadata.Type, "Machine" }
             }
         };
     }

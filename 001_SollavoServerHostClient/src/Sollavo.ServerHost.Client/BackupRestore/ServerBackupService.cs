@@ -51,9 +51,9 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                 {
                     var updates = new ReplaySubject<BackupManifest>();
                     var changes = _database.Changes().ForDocument(manifest.Id)
-                                     .Select(cn => new {cn, status = GetBackupStatusAsync(cn.Id)})
-                                     .Where(e => e.status != null && e.status.Result != null)
-                                     .Select(e => e.status.Result)
+                                     .Select(cn => GetBackupStatusAsync(cn.Id))
+                                     .Where(status => status != null && status.Result != null)
+                                     .Select(status => status.Result)
                                      .Subscribe(updates);
                     var manifestFromDb = await GetBackupStatusAsync(manifest.Id);
                     return new CompositeDisposable(changes, TakeWhileInclusive(updates.StartWith(manifestFromDb), NotInFinalState)
@@ -76,9 +76,9 @@ namespace Sollavo.ServerHost.Client.BackupRestore
                     var updates = new ReplaySubject<RestoreManifest>();
                     var changes = _database.Changes().ForDocument(manifest.Id)
                         .Select(
-                            cn => new { cn, status = GetRestoreStatusAsync(cn.Id) })
-                        .Where(e => e.status != null && e.status.Result != null)
-                        .Select(e => e.status.Result)
+                            cn => GetRestoreStatusAsync(cn.Id))
+                        .Where(status => status != null && status.Result != null)
+                        .Select(status => status.Result)
                         .Subscribe(updates);
 
                     var manifestFromDb = await GetRestoreStatusAsync(manifest.Id);

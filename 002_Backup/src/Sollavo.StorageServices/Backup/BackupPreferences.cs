@@ -24,7 +24,7 @@ namespace Sollavo.StorageServices.Backup
 			Name = "AutoBackup",
 			PersistValue = true,
 			IntrinsicType = typeof(bool),
-			Metadata = { {PreferenceMetadata.Type, (Variant)"Application"} }
+			Metadata = { {PreferenceMetadata.Type, "Application"} }
 		};
 
 		public static readonly MetadataKey BackupSyncFolder = new MetadataKey
@@ -32,7 +32,7 @@ namespace Sollavo.StorageServices.Backup
 			Name = "BackupSyncFolder",
 			PersistValue = true,
 			IntrinsicType = typeof(string),
-			Metadata = { { PreferenceMetadata.Type, (Variant)"User" } }
+			Metadata = { { PreferenceMetadata.Type, "User" } }
 		};
 
 		public static readonly MetadataKey BackupPageSize = new MetadataKey

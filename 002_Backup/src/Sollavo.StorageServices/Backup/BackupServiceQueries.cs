@@ -60,10 +60,8 @@ namespace Sollavo.StorageServices.Backup
 
             serviceNames = serviceNames ?? new List<string>();
             return serviceFunctions
-                .Select(fn => new { fn, service = fn() })
-                .Select(a => new { a, name = a.service.Id.AsString })
-                .Where(a => matchFunc(serviceNames, a.name))
-                .Select(a => a.a.service)
+                .Select(fn => fn())
+                .Where(service => matchFunc(serviceNames, service.Id.AsString))
                 .OrderBy(s => s.Id.AsString, new ServiceNameOrderer(serviceNames));
         }
     }

@@ -21,7 +21,7 @@ namespace Sollavo.StorageServices.Export
         public CancellableExportProgress(IUnityContainer container, IEventAggregator eventAggregator) : base(eventAggregator)
         {
             Container = container;
-            Preferences = Container.Resolve(typeof(PreferenceRepository)) as PreferenceRepository;
+            Preferences = Container.Resolve<PreferenceRepository>();
             CurrentPath = Preferences.Metadata[ExportPreferences.ExportLocation].AsString;
             Preferences.MetadataChanged.Where(e => e.Key == ExportPreferences.ExportLocation)
                 .Select(e => e.Value.Value.AsString).Subscribe(path => CurrentPath = path);

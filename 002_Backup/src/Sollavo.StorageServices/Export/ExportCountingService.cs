@@ -38,7 +38,7 @@ namespace Sollavo.StorageServices.Export
                     countList.Add(new Tuple<string, int>(svc.Id.AsString, svc.AvailableForExport.Count()))
                     );
                 ExportServiceQueries.QueryInclusive(ItemServiceProvider.FormsetExportServices, serviceNames).ForEach(svc =>
-                    countList.Add(new Tuple<string, int>(((IIdentifiable<Variant>)svc).Id.AsString, svc.AvailableForExport.Count()))
+                    countList.Add(new Tuple<string, int>(svc.Id.AsString, svc.AvailableForExport.Count()))
                     );
                 return countList;
             }
@@ -72,7 +72,7 @@ namespace Sollavo.StorageServices.Export
                     countList.Add(new Tuple<string, int>(svc.Id.AsString, GetItemImportCount(svc)))
                     );
                 ExportServiceQueries.QueryInclusive(ItemServiceProvider.FormsetExportServices, serviceNames).ForEach(svc =>
-                    countList.Add(new Tuple<string, int>(((IIdentifiable<Variant>)svc).Id.AsString, svc.AvailableForImport.Count()))
+                    countList.Add(new Tuple<string, int>(svc.Id.AsString, svc.AvailableForImport.Count()))
                     );
                 return countList;
             }

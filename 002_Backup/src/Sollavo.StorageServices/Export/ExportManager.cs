@@ -33,7 +33,7 @@ namespace Sollavo.StorageServices.Export
         public ExportManager(IUnityContainer container)
         {
             _container = container;
-            _preferences = _container.Resolve(typeof(PreferenceRepository)) as PreferenceRepository;
+            _preferences = _container.Resolve<PreferenceRepository>();
         }
 
         [Import]

@@ -57,7 +57,7 @@ namespace Sollavo.StorageServices.Export
             if (cancellationToken.IsCancellationRequested || Cancel || service == null) { return; }
 
             var ids = optionalIds ?? Enumerable.Empty<TId>();
-            var typeName = ((IIdentifiable<Variant>)service).Id.AsString;
+            var typeName = service.Id.AsString;
             int total = ids.Count();
             if (total == 0)
             {

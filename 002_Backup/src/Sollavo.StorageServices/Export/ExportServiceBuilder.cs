@@ -52,8 +52,8 @@ namespace Sollavo.StorageServices.Export
             };
             var repository = FormsetRepositoryFactory.Create(containerContext,
                                                           _formsetServerHost.FormsetDataFactory,
-                                                          (Core.Storage.IContainerBuilder)containerBuilder,
-                                                          (Core.Storage.IContainerBuilder)containerBuilder);
+                                                          containerBuilder,
+                                                          containerBuilder);
 
             var exportService = new ClientStoredFormsetBackupService(ServiceName,
                                                                      new BackupServiceConfiguration(1) { UseVersionedId = false, SkipVersioningCheck = true },

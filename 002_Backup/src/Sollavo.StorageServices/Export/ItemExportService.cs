@@ -21,7 +21,7 @@ namespace Sollavo.StorageServices.Export
         {
             _backupService = backupService;
             _backupService.DuplicatingRestore += (s, e) => OnDuplicating(e);
-            ((ObservableCollection<ServiceResult<TId, object>>)_backupService.Results).CollectionChanged += (s, e) => OnResultsCollectionChanged(e);
+            _backupService.Results.CollectionChanged += (s, e) => OnResultsCollectionChanged(e);
             Id = serviceName;
             Configuration = configuration;
             ExportExtension = outputExtension;

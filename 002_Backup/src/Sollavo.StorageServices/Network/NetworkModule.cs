@@ -62,7 +62,7 @@ namespace Sollavo.StorageServices.Network
 
         public  string Resolve(string path)
         {
-            PathProvider pathProvider = _container.Resolve(typeof (PathProvider)) as PathProvider;
+            PathProvider pathProvider = _container.Resolve<PathProvider>();
             return (pathProvider == null) ? path : pathProvider.GetPath(new PathDescriptor(PathClassifications.Environment, "Network")).FullName;
         }
 

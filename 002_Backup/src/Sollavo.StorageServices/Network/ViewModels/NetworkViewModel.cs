@@ -38,7 +38,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
             : base(Enumerable.Empty<T>())
         {
             _container = container;
-            _resolver = _container.Resolve(typeof(INetworkPathResolver)) as INetworkPathResolver;
+            _resolver = _container.Resolve<INetworkPathResolver>();
             Preferences = preferences;
             Formsets = Enumerable.Empty<T>();  /* We need to initialize the Formsets to an empty enumerable because
                                                 * there are derived classes that reference this data, but don't initialize it.
@@ -83,7 +83,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
 
         public IEventAggregator EventAggregator
         {
-            get { return _container.Resolve(typeof(IEventAggregator)) as IEventAggregator; }
+            get { return _container.Resolve<IEventAggregator>(); }
         }
 
         private string _networkPath;

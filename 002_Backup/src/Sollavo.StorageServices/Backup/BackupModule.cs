@@ -104,13 +104,13 @@ namespace Sollavo.StorageServices.Backup
 					try
 					{
 	                    var stringId = "FormsetDescriptors/" + formsetId.Id.ToString();
-                        var formsetBackupSummary = _database
+                        var staleFormsets = _database
                             .GetStaleFormsets(TimeSpan.FromSeconds(30))
                             .Where(f => f.Id == stringId);
-	                    foreach (var itemBackupSummary in formsetBackupSummary)
+	                    foreach (var formset in staleFormsets)
 	                    {
-	                        var change = itemBackupSummary.ToBackupManifest();
-	                        await _backupService.QueueBackupAsync(change);
+	                        var manifest = formset.ToBackupManifest();
+	                        await _backupService.QueueBackupAsync(manifest);
 	                    }
 					}
 					catch (Exception ex)

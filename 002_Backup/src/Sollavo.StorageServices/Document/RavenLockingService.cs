@@ -23,10 +23,10 @@ namespace Sollavo.StorageServices.Document
 		readonly string _application;
 		readonly IHeartbeatService _heartbeat;
 
-		public RavenLockingService(IDocumentStore database, IHeartbeatService hearbeat, string application)
+		public RavenLockingService(IDocumentStore database, IHeartbeatService heartbeat, string application)
 		{
 			_database = database;
-			_heartbeat = hearbeat;
+			_heartbeat = heartbeat;
 			_application = application;
 		}
 
@@ -180,20 +180,20 @@ namespace Sollavo.StorageServices.Document
 
 					using (var keys = session.Advanced.Stream<Lock>(LockIdPrefix))
 					using (var locks = keys.Select(d => d.Document).Memoize())
-					using (var persistantActions = locks.Where(lockObj => lockObj.DocType == DocumentType.Persistent && lockObj.LockName.StartsWith("onlinelock.")).Memoize())
+					using (var onlineLocks = locks.Where(lockObj => lockObj.DocType == DocumentType.Persistent && lockObj.LockName.StartsWith("onlinelock.")).Memoize())
 					{
 						// Remove old locks
-						foreach (var lockObj in persistantActions.Where(lockObj => (DateTime.UtcNow - lockObj.LockAcquiredDate).TotalMinutes > maxLockDurationMinutes))
+						foreach (var lockObj in onlineLocks.Where(lockObj => (DateTime.UtcNow - lockObj.LockAcquiredDate).TotalMinutes > maxLockDurationMinutes))
 						{
 							session.Advanced.Defer(new DeleteCommandData {Key = lockObj.Id});
 						}
 
 						// Remove documents names that don't have a corresponding Persistent lock
-						var persistantIds = persistantActions.Select(l => l.LockedBy).Distinct();
+						var onlineUsers = onlineLocks.Select(l => l.LockedBy).Distinct();
 
 						foreach (var lockObj in locks
 							.Where(lockObj => lockObj.DocType == DocumentType.Exclusive)
-							.GroupJoin(persistantIds, t => t.LockedBy, u => u, (t, j) => new { t, j })
+							.GroupJoin(onlineUsers, t => t.LockedBy, u => u, (t, j) => new { t, j })
 							.Where(a=>!a.j.Any())
 							.Select(a=>a.t))
 						{
@@ -221,20 +221,20 @@ namespace Sollavo.StorageServices.Document
 					
 					if (heartBeats.Any(l => l.LockedOnMachine == Environment.MachineName))
 					{
-						foreach (var labelLockObj in heartBeats.Where(l => l.LockedOnMachine != Environment.MachineName).ToList())
+						foreach (var otherMachineLock in heartBeats.Where(l => l.LockedOnMachine != Environment.MachineName).ToList())
 						{
-							heartBeats.Remove(labelLockObj);
-							session.Advanced.Defer(new DeleteCommandData { Key = labelLockObj.Id });
+							heartBeats.Remove(otherMachineLock);
+							session.Advanced.Defer(new DeleteCommandData { Key = otherMachineLock.Id });
 						}
 					}
-					var l1 = heartBeats.FirstOrDefault();
+					var heartBeat = heartBeats.FirstOrDefault();
 
-					if (l1 == null )
+					if (heartBeat == null )
 					{
 					    return null;
 					}
 
-					if (l1.LockedOnMachine == Environment.MachineName)
+					if (heartBeat.LockedOnMachine == Environment.MachineName)
 					{
 						return null;
 					}
@@ -242,13 +242,13 @@ namespace Sollavo.StorageServices.Document
 					var maxLockDurationMinutes = GetLoginLockExpiration();
 
 					// Heartbeat is not up-to-date
-					if ((DateTime.UtcNow - l1.LockAcquiredDate).TotalMinutes > maxLockDurationMinutes)
+					if ((DateTime.UtcNow - heartBeat.LockAcquiredDate).TotalMinutes > maxLockDurationMinutes)
 					{
-						session.Advanced.Defer(new DeleteCommandData { Key = l1.Id });
+						session.Advanced.Defer(new DeleteCommandData { Key = heartBeat.Id });
 						return null;
 					}
 
-					return l1;
+					return heartBeat;
 				}
 			});
 

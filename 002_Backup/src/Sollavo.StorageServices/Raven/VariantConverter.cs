@@ -9,17 +9,17 @@ namespace Sollavo.StorageServices.Raven
     {
         public override void WriteJson(JsonWriter writer, object o, JsonSerializer serializer)
         {
-            object obj2 = ((Variant)o).AsObject;
-            if (obj2 is byte[])
+            object value = ((Variant)o).AsObject;
+            if (value is byte[])
             {
                 writer.WriteStartObject();
                 writer.WritePropertyName("Bytes");
-                serializer.Serialize(writer, obj2);
+                serializer.Serialize(writer, value);
                 writer.WriteEndObject();
             }
             else
             {
-                serializer.Serialize(writer, obj2);
+                serializer.Serialize(writer, value);
             }
         }
 
@@ -35,56 +35,56 @@ namespace Sollavo.StorageServices.Raven
             {
                 return ReadComplexVariant(reader, serializer);
             }
-            var str = reader.Value;
-            var s = str as string;
+            var value = reader.Value;
+            var s = value as string;
             if (s != null)
             {
                 DateTime time;
                 if (DateTime.TryParseExact(s, "o", CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
                 {
-                    str = time;
+                    value = time;
                 }
                 else if (Guid.TryParse(s, out guid))
                 {
-                    str = guid;
+                    value = guid;
                 }
             }
-            else if (str is long)
+            else if (value is long)
             {
-                str = (int) ((long) str);
+                value = (int) ((long) value);
             }
-            return Variant.CreateFromObject(str);
+            return Variant.CreateFromObject(value);
         }
 
         static object ReadComplexVariant(JsonReader reader, JsonSerializer serializer)
         {
             reader.Read();
-            Variant variant = null;
-            Variant variant2 = null;
-            int? nullable = null;
+            Variant value = null;
+            Variant extraData = null;
+            int? appTypeNum = null;
             while (reader.TokenType == JsonToken.PropertyName)
             {
                 if ((reader.Value as string) == "Bytes")
                 {
                     reader.Read();
-                    Variant variant3 = Variant.Create(serializer.Deserialize<byte[]>(reader));
+                    Variant bytes = Variant.Create(serializer.Deserialize<byte[]>(reader));
                     reader.Read();
-                    return variant3;
+                    return bytes;
                 }
                 if ((reader.Value as string) == "Value")
                 {
                     reader.Read();
-                    variant = serializer.Deserialize<Variant>(reader);
+                    value = serializer.Deserialize<Variant>(reader);
                 }
                 else if ((reader.Value as string) == "ExtraData")
                 {
                     reader.Read();
-                    variant2 = serializer.Deserialize<Variant>(reader);
+                    extraData = serializer.Deserialize<Variant>(reader);
                 }
                 else if ((reader.Value as string) == "AppTypeNum")
                 {
                     reader.Read();
-                    nullable = (int) ((long) reader.Value);
+                    appTypeNum = (int) ((long) reader.Value);
                 }
                 else
                 {
@@ -92,7 +92,7 @@ namespace Sollavo.StorageServices.Raven
                 }
                 reader.Read();
             }
-            return nullable.HasValue ? Variant.CreateAppDefinedValue(nullable.Value, variant) : Variant.CreateEnhancedValue(variant, variant2);
+            return appTypeNum.HasValue ? Variant.CreateAppDefinedValue(appTypeNum.Value, value) : Variant.CreateEnhancedValue(value, extraData);
         }
 
         public override bool CanConvert(Type type)

@@ -27,7 +27,7 @@ namespace Sollavo.StorageServices.Backup.UI
                 });
 
             model.RequestProgressDialog.Subscribe(ShowProgressDialog);
-            model.RestoreReturnsAlreadyExists.Subscribe(HandleCancelRestore);
+            model.RestoreReturnsAlreadyExists.Subscribe(HandleReturnAlreadyExists);
             model.ValidationResult.Subscribe(ValidationResult);
 
             model.ConfirmRestoreAll += ConfirmRestoreAll;
@@ -68,7 +68,7 @@ namespace Sollavo.StorageServices.Backup.UI
             e.Cancel = result == "_Cancel";
         }
 
-        private void HandleCancelRestore(RestoreEventArgs<IFormsetDescriptor> e)
+        private void HandleReturnAlreadyExists(RestoreEventArgs<IFormsetDescriptor> e)
         {
             string name;
             switch(e.ItemType)

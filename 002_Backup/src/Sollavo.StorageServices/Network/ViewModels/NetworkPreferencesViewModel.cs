@@ -47,7 +47,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
                 if (_preferenceItem == null)
                     return;
 
-                // the history shown so far is not this item's: Handler must not store it into the item
+                // the history shown so far is not this item's: PathsChangedHandler must not store it into the item
                 _networkPathHistory = null;
                 SelectedPath = NetworkPreferenceAccessor.SelectedNetworkPath(_preferenceItem.Value);
                 if (_resolver.RequiresResolving(SelectedPath))
@@ -58,7 +58,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
                     NetworkPreferenceModifier.AddPathToHistory(_preferences, resolved);
                 }
                 NetworkPathHistory = new ObservableCollection<String>(NetworkPreferenceAccessor.NetworkPathHistory(_preferenceItem.Value));
-                NetworkPathHistory.CollectionChanged += Handler;
+                NetworkPathHistory.CollectionChanged += PathsChangedHandler;
 
                 if (_preferenceItem != null)
                 {
@@ -68,12 +68,12 @@ namespace Sollavo.StorageServices.Network.ViewModels
         }
 
         string _selectedPath;
-        public string SelectedPath { get { return _selectedPath; } set { _selectedPath = value; OnPropertyChanged("SelectedPath"); Handler(this, null); } }
+        public string SelectedPath { get { return _selectedPath; } set { _selectedPath = value; OnPropertyChanged("SelectedPath"); PathsChangedHandler(this, null); } }
 
         ObservableCollection<string> _networkPathHistory;
         public ObservableCollection<string> NetworkPathHistory { get { return _networkPathHistory; } set { _networkPathHistory = value; OnPropertyChanged("NetworkPathHistory"); } }
 
-        protected void Handler(object sender, NotifyCollectionChangedEventArgs e)
+        protected void PathsChangedHandler(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (_preferenceItem != null && NetworkPathHistory != null)
             {
@@ -95,7 +95,7 @@ namespace Sollavo.StorageServices.Network.ViewModels
             }
 
             NetworkPathHistory = new ObservableCollection<String>(NetworkPreferenceAccessor.NetworkPathHistory(_preferenceItem.Value));
-            NetworkPathHistory.CollectionChanged += Handler;
+            NetworkPathHistory.CollectionChanged += PathsChangedHandler;
         }
     }
 }
